@@ -18,6 +18,9 @@ namespace DalvaTro
         STATUS_NOTIFY,
         STATUS_REMOTE_CONNECT,
         STATUS_REMOTE_DISCONNECT,
+        STATUS_WARNING,
+        STATUS_RESET,
+        STATUS_TX_PROGRESS,
         STATUS_UNKNOWN = -1,
     }
 
