@@ -15,7 +15,6 @@ using log4net;
 using DalvaTro.Logger;
 using DalvaTro.View;
 using DalvaTro.Utility;
-using LibControl;
 using System.Text.RegularExpressions;
 using System.Globalization;
 
@@ -180,6 +179,9 @@ namespace DalvaTro
             mPageDic.Add("LEA_DONGLE", "DalvaTro.View.Page_Dongle");
             mPageDic.Add("CUSTOM", "DalvaTro.View.Page_Custom");
             mPageDic.Add("DFU STRESS TEST", "DalvaTro.View.Page_StressTestDFU_C");
+            mPageDic.Add("DFU MULTI", "DalvaTro.View.Page_DFU_Multi");
+            mPageDic.Add("ENVIRONMENT DETECTION", "DalvaTro.View.Page_ED");
+            mPageDic.Add("LOG DUMP", "DalvaTro.View.Page_LogDump");
 
             // add pages into treeview
             foreach (var entry in mPageDic)
@@ -188,8 +190,8 @@ namespace DalvaTro
                 item.Header = entry.Key;
                 item.Selected += tree_view_item_Selected(item, entry.Value);
 
-                // At start only CONNECTION and DFU STRESS TEST are enabled. The other pages are
-                // enabled later through setPagesStatus once a device connects.
+                // At start only CONNECTION, DFU STRESS TEST and DFU MULTI are enabled. The other
+                // pages are enabled later through setPagesStatus once a device connects.
                 if (!(entry.Key == "CONNECTION" || entry.Key == "DFU STRESS TEST" || entry.Key == "DFU MULTI"))
                 {
                     item.IsEnabled = false;

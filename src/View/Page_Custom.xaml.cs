@@ -1,5 +1,3 @@
-using DalvaTro.Class;
-using DalvaTro.Class.NvRecord;
 using DalvaTro.Logger;
 using DalvaTro.Utility;
 using DalvaTro.View;
@@ -44,20 +42,21 @@ namespace DalvaTro.View
         {
             switch (type)
             {
-                case MainWindow.SituationType.CONNECT:
+                case MainWindow.SituationType.CONNECTED:
                     {
                         // The device map key is VID then PID as four uppercase hex digits each,
                         // e.g. vid 0x1234 and pid 0x00AB give "123400AB".
                         string key = String.Format("{0:X4}{1:X4}", root.init_param.vid, root.init_param.pid);
-                        DeviceMapInfo mapping_item = root.device_map[key];
+                        LibControl.LocalDevice mapping_item = root.device_map[key];
 
                         local_handle = mapping_item.handle;
                         handle = local_handle;
 
-                        // Over Bluetooth, commands go to the selected connected device's handle.
+                        // In LE multi-connection mode, commands go to the selected connected
+                        // device's handle.
                         // Without a selection, and on any other connection mode, they go to the
                         // local handle.
-                        if(LibControl.GetConnectiontMode(handle) == (byte)Page_Connection.ConnectionMethod.BLUETOOTH)
+                        if(LibControl.GetConnectiontMode(handle) == (byte)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
                             if(root.selectConnDevice == null)
                             {
@@ -69,7 +68,7 @@ namespace DalvaTro.View
                             }
                         }
 
-                        gLogger.log(FileLogger.DEBUG, "tag = " + TAG + ", notify = connected");
+                        gLogger.log(2, "tag = " + TAG + ", notify = connected");
 
                         break;
                     }
@@ -79,15 +78,15 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {            
-            gLogger.log(FileLogger.DEBUG, "tag = " + TAG + ", step = Change DFU page");
+            gLogger.log(2, "tag = " + TAG + ", step = Change DFU page");
 
             string key = String.Format("{0:X4}{1:X4}", root.init_param.vid, root.init_param.pid);
-            DeviceMapInfo mapping_item = root.device_map[key];
+            LibControl.LocalDevice mapping_item = root.device_map[key];
 
             local_handle = mapping_item.handle;
             handle = local_handle;
 
-            if (LibControl.GetConnectiontMode(handle) == (byte)Page_Connection.ConnectionMethod.BLUETOOTH)
+            if (LibControl.GetConnectiontMode(handle) == (byte)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -113,12 +112,12 @@ namespace DalvaTro.View
             {
                 read_data += Convert.ToByte(info.data3_raw[i]).ToString("x2");
             }
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.LogType.SYSTEM, "CUSTOM_READ_NV: "+ read_data);
+            MessageAreaManager.Inst.SendMessage(1, "CUSTOM_READ_NV: "+ read_data);
         }
 
         public void UpdateWriteNVUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.LogType.SYSTEM, "CUSTOM_WRITE_NV OK");
+            MessageAreaManager.Inst.SendMessage(1, "CUSTOM_WRITE_NV OK");
         }
 
         public void UpdateCustomRaceUI(Page_Connection.MsgInfo info)
@@ -131,7 +130,7 @@ namespace DalvaTro.View
             {
                 data += Convert.ToByte(info.data3_raw[i]).ToString("X2");
             }
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.LogType.SYSTEM, "CUSTOM_RACE RECEIVE: " + data);
+            MessageAreaManager.Inst.SendMessage(1, "CUSTOM_RACE RECEIVE: " + data);
         }
 
         private void btnReadNv_Click(object sender, RoutedEventArgs e)

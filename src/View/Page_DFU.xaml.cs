@@ -2,10 +2,11 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using DalvaTro.Elements;
 using DalvaTro.Logger;
 using DalvaTro.Utility;
 using Microsoft.Win32;
-using static DalvaTro.View.MainWindow;
+using static DalvaTro.MainWindow;
 
 namespace DalvaTro.View
 {
@@ -68,7 +69,7 @@ namespace DalvaTro.View
                     this.handle = local_handle;
 
                     //multiport : multiple handle
-                    if (LibControl.GetConnectiontMode(this.handle) == (int)ConnectMode.BLE_AGT)
+                    if (LibControl.GetConnectiontMode(this.handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                     {
                         if (root.selectConnDevice != null)//for multiport using
                         {
@@ -109,7 +110,7 @@ namespace DalvaTro.View
             this.handle = local_handle;
 
             //multiport : multiple handle
-            if (LibControl.GetConnectiontMode(this.handle) == (int)ConnectMode.BLE_AGT)
+            if (LibControl.GetConnectiontMode(this.handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice != null)//for multiport using
                 {
@@ -251,13 +252,13 @@ namespace DalvaTro.View
                 return;
             }
 
-            // The "MIC" type accepts only an AGENT package on a headset category; every other
+            // The "MIC" type accepts only a HEADSET package on a headset category; every other
             // combination returns before Request.
             if (type == "MIC")
             {
                 // This condition is the exact accepting case; the switch below only chooses which
                 // message to show.
-                if ((deviceType == GardavexProductCategory.HEADSET || deviceType == GardavexProductCategory.AB158x_HEADSET) && updateFileType == GardavexFotaPackageType.AGENT)
+                if ((deviceType == GardavexProductCategory.HEADSET || deviceType == GardavexProductCategory.AB158x_HEADSET) && updateFileType == GardavexFotaPackageType.HEADSET)
                 {
                     //do nothing
                 }
@@ -267,9 +268,9 @@ namespace DalvaTro.View
                     {
                         case GardavexProductCategory.HEADSET:
                         case GardavexProductCategory.AB158x_HEADSET:
-                            // On a headset with a non-AGENT package the file is blamed. On any
+                            // On a headset with a non-HEADSET package the file is blamed. On any
                             // other category the device is blamed.
-                            if (updateFileType != GardavexFotaPackageType.AGENT)
+                            if (updateFileType != GardavexFotaPackageType.HEADSET)
                             {
                                 System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
                             }
@@ -332,7 +333,7 @@ namespace DalvaTro.View
                 }
             }
 
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] DFU bin file path: " + txtFilename.Text);
+            MessageAreaManager.Inst.SendMessage(1, "[DFU] DFU bin file path: " + txtFilename.Text);
 
 
             /// AB155x SERIES
@@ -355,7 +356,7 @@ namespace DalvaTro.View
 
             if (string.IsNullOrEmpty(txtFilename.Text))
             {
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] Please select bin file");
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] Please select bin file");
             }
             else
             {
@@ -563,7 +564,7 @@ namespace DalvaTro.View
                     }
                 }
 
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] DFU bin file path: " + txtPartnerFilename.Text);
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] DFU bin file path: " + txtPartnerFilename.Text);
                 // Request is enabled only when both files are chosen. Opening a partner file does
                 // not start Request itself.
                 if (txtPartnerFilename.Text != "" && txtFilename.Text != "")
@@ -574,7 +575,7 @@ namespace DalvaTro.View
 
             if (string.IsNullOrEmpty(txtPartnerFilename.Text))
             {
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] Please select bin file");
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] Please select bin file");
             }
         }
 
@@ -585,7 +586,7 @@ namespace DalvaTro.View
         /// <param name="e"></param>
         private void RequestDfu_Click(object sender, RoutedEventArgs e)
         {
-            MessageAreaManager.Inst.CleanMessage(MessageAreaManager.ATT_DEVICE);
+            MessageAreaManager.Inst.CleanMessage(1);
 
             //show device type on UI side
             GardavexProductCategory deviceType = (GardavexProductCategory)LibControl.GetProductCategoryEx(this.handle);
@@ -718,7 +719,7 @@ namespace DalvaTro.View
             if (openFileDialog1.ShowDialog() == true)
             {
                 txtLMFilename.Text = openFileDialog1.FileName;
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] LM bin file path: " + txtLMFilename.Text);
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] LM bin file path: " + txtLMFilename.Text);
 
                 if (txtLMFilename.Text != "")
                 {
@@ -728,7 +729,7 @@ namespace DalvaTro.View
 
             if (txtLMFilename.Text == "")
             {
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] Please select LM bin file");
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] Please select LM bin file");
             }
         }
 
@@ -770,7 +771,7 @@ namespace DalvaTro.View
             this.handle = local_handle;
 
             //multiport : multiple handle
-            if (LibControl.GetConnectiontMode(this.handle) == (int)ConnectMode.BLE_AGT)
+            if (LibControl.GetConnectiontMode(this.handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice != null)//for multiport using
                 {
@@ -895,7 +896,7 @@ namespace DalvaTro.View
         {
             if (info.extra1 == Constants.CONNECTION_DISCONNECT)
             {
-                MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] partner is not connected.");
+                MessageAreaManager.Inst.SendMessage(1, "[DFU] partner is not connected.");
             }
         }
 
@@ -958,7 +959,7 @@ namespace DalvaTro.View
         public void RebootUpdateUI(Page_Connection.MsgInfo info)
         {
             string key = Encoding.Default.GetString(info.extra3).Trim('\0');
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] " + key);
+            MessageAreaManager.Inst.SendMessage(1, "[DFU] " + key);
 
             btnCommit.IsEnabled = true;   // Commit 按鈕設為可按
             btnStartDFU.IsEnabled = false;
@@ -973,7 +974,7 @@ namespace DalvaTro.View
         public void FailOrTimeoutUpdateUI(Page_Connection.MsgInfo info)
         {
             string key = Encoding.Default.GetString(info.extra3).Trim('\0');
-            MessageAreaManager.Inst.SendMessage(MessageAreaManager.ATT_DEVICE, "[DFU] StatusCode = " + info.statusCode + ", message= " + key);
+            MessageAreaManager.Inst.SendMessage(1, "[DFU] StatusCode = " + info.statusCode + ", message= " + key);
 
             btnOpenFile.IsEnabled = true;
             if (!isSingle)

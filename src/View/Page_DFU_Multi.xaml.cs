@@ -1,3 +1,4 @@
+using DalvaTro.Elements;
 using DalvaTro.Logger;
 using DalvaTro.Utility;
 using Microsoft.Win32;
@@ -107,7 +108,7 @@ namespace DalvaTro.View
                     txtFilename.Text = "";
                     txtPartnerFilename.Text = "";
 
-                    gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", notify = CONNECTED");
+                    gLogger.log((int)1, "tag = " + TAG + ", notify = CONNECTED");
 
                     startMsgThread();
                     break;
@@ -119,12 +120,12 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {
-            gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", step = Change DFU page");
+            gLogger.log((int)1, "tag = " + TAG + ", step = Change DFU page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", step = Leave DFU page");
+            gLogger.log((int)1, "tag = " + TAG + ", step = Leave DFU page");
         }
 #endregion
 
@@ -191,7 +192,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log((int)FileLogger.LogLevel.ERROR, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
+                    gLogger.log((int)0, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -419,7 +420,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log((int)FileLogger.LogLevel.ERROR, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
+                    gLogger.log((int)0, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -592,7 +593,7 @@ namespace DalvaTro.View
 
         /// <summary>
         /// Disables every DFU button, leaving the page to re-enable them when a status result
-        /// (DONE, FAIL, DISCONN or CANCEL) arrives.
+        /// (DFU_SUCCESS, FAIL, DISCONNECT or CANCEL) arrives.
         /// </summary>
         private void Commit_Click(object sender, RoutedEventArgs e)
         {
@@ -625,7 +626,7 @@ namespace DalvaTro.View
         /// </summary>
         public void CancelDfu()
         {
-            gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", step = CancelDfu");
+            gLogger.log((int)1, "tag = " + TAG + ", step = CancelDfu");
             LibControl.StopDataTransfer();
         }
 
@@ -815,7 +816,7 @@ namespace DalvaTro.View
 
             msgQueue.Clear();
             msgQueue2.Clear();
-            gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", step = startMsgThread");
+            gLogger.log((int)1, "tag = " + TAG + ", step = startMsgThread");
             isRunning = true;
             mMsgProcessThread = new Thread(updateMsg);
             mMsgProcessThread.Start();
@@ -840,7 +841,7 @@ namespace DalvaTro.View
                     {
                         if (mMsgProcessThread != null)
                         {
-                            gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", step = stopRxThread");
+                            gLogger.log((int)1, "tag = " + TAG + ", step = stopRxThread");
                             isRunning = false;
                             mMsgProcessThread.Abort();
                             mMsgProcessThread.Join(1000);
@@ -854,7 +855,7 @@ namespace DalvaTro.View
             }
             catch (Exception e)
             {
-                gLogger.log((int)FileLogger.LogLevel.ERROR, "tag = " + TAG + ", " + e.StackTrace.ToString());
+                gLogger.log((int)0, "tag = " + TAG + ", " + e.StackTrace.ToString());
             }
 
             mMsgProcessThread = null;
@@ -887,11 +888,11 @@ namespace DalvaTro.View
                                 MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                 btnCommit.IsEnabled = true;
                                 btnStartDFU.IsEnabled = false;
-                                gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                gLogger.log((int)1, "tag = " + TAG + ", status = STATUS_REBOOT");
                                 break;
                             }
                         case (int)StatusCode.STATUS_FAIL:
-                        case (int)StatusCode.STATUS_DISCONN:
+                        case (int)StatusCode.STATUS_DISCONNECT:
                             {
                                 MessageAreaManager.Inst.SendMessage(1, "[DFU] StatusCode = " + msg.statusCode + ", message= " + msg.msg);
                                 btnOpenFile.IsEnabled = true;
@@ -903,7 +904,7 @@ namespace DalvaTro.View
                                 btnStartDFU.IsEnabled = false;
                                 btnCommit.IsEnabled = false;
 
-                                // In the modes that go through a remote link, a FAIL or DISCONN
+                                // In the modes that go through a remote link, a FAIL or DISCONNECT
                                 // with msgID 5002 or 0 is reported as a lost SPP link.
                                 if (RadioRemoteHeadset.IsChecked == true || RadioTWS.IsChecked == true || RadioLEA_TWS.IsChecked == true || RadioRemoteDual.IsChecked == true)
                                 {
@@ -914,13 +915,13 @@ namespace DalvaTro.View
                                     }
                                 }
 
-                                // Failure, like DONE, re-enables the stress test page and clears
-                                // the running flag in MainWindow.
+                                // Failure, like DFU_SUCCESS, re-enables the stress test page and
+                                // clears the running flag in MainWindow.
                                 root.setPagesStatusByHeader("DFU STRESS TEST", true);
                                 root.setDfuRunningFlag(false);
                                 break;
                             }
-                        case (int)StatusCode.STATUS_DONE:
+                        case (int)StatusCode.STATUS_DFU_SUCCESS:
                             {
                                 btnCommit.IsEnabled = false;
                                 btnRequest.IsEnabled = true;
@@ -1043,11 +1044,11 @@ namespace DalvaTro.View
                                     MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                     btnProgramCommit.IsEnabled = true;
                                     btnStartDFU.IsEnabled = false;
-                                    gLogger.log((int)FileLogger.LogLevel.INFO, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                    gLogger.log((int)1, "tag = " + TAG + ", status = STATUS_REBOOT");
                                     break;
                                 }
                             case (int)StatusCode.STATUS_FAIL:
-                            case (int)StatusCode.STATUS_DISCONN:
+                            case (int)StatusCode.STATUS_DISCONNECT:
                                 {
                                     MessageAreaManager.Inst.SendMessage(1, "[DFU] StatusCode = " + msg.statusCode + ", message= " + msg.msg);
                                     btnOpenFile.IsEnabled = true;
@@ -1072,7 +1073,7 @@ namespace DalvaTro.View
                                     root.setDfuRunningFlag(false);
                                     break;
                                 }
-                            case (int)StatusCode.STATUS_DONE:
+                            case (int)StatusCode.STATUS_DFU_SUCCESS:
                                 {
                                     btnProgramCommit.IsEnabled = false;
                                     btnProgramLM.IsEnabled = true;

@@ -77,7 +77,7 @@ namespace DalvaTro.View
                 this.handle = local_handle;
 
 
-                if (1 == LibControl.GetConnectiontMode(handle)) // super mutt mode
+                if ((int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED == LibControl.GetConnectiontMode(handle)) // super mutt mode
                 {
                     if (null == root.selectConnDevice)
                     {
@@ -111,7 +111,7 @@ namespace DalvaTro.View
 
             // The connection mode is queried with the local handle, before this.handle may be
             // redirected to the selected remote device.
-            if (1 == LibControl.GetConnectiontMode(handle)) // super mutt mode
+            if ((int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED == LibControl.GetConnectiontMode(handle)) // super mutt mode
             {
                 if (null == root.selectConnDevice)
                 {
@@ -266,12 +266,12 @@ namespace DalvaTro.View
 
             MmiState = ((GardavexMmiState)mmiVal).ToString();
 
-            if (mmiVal == (int)GardavexMmiState.INCOMING_CALL)
+            if (mmiVal == (int)GardavexMmiState.HFP_INCOMING)
             {
                 IsIncomingCall = true;
                 IsCallActive = false;
             }
-            else if(mmiVal == (int)GardavexMmiState.CALL_ACTIVE)
+            else if(mmiVal == (int)GardavexMmiState.HFP_CALLACTIVE)
             {
                 IsIncomingCall = false;
                 IsCallActive = true;
@@ -328,13 +328,13 @@ namespace DalvaTro.View
 
                 MessageAreaManager.Inst.SendMessage(1, "NOTIFY_MMI_STATE: " + ((GardavexMmiState)mmiVal).ToString());
 
-                if (mmiVal == (int)GardavexMmiState.INCOMING_CALL)
+                if (mmiVal == (int)GardavexMmiState.HFP_INCOMING)
                 {
                     IsIncomingCall = true;
                     IsCallActive = false;
                     MessageAreaManager.Inst.SendMessage(1, "INCOMING CALL!!!");
                 }
-                else if (mmiVal == (int)GardavexMmiState.CALL_ACTIVE)
+                else if (mmiVal == (int)GardavexMmiState.HFP_CALLACTIVE)
                 {
                     IsIncomingCall = false;
                     IsCallActive = true;

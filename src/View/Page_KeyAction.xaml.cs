@@ -58,7 +58,7 @@ namespace DalvaTro.View
             {
                 case MainWindow.SituationType.CONNECTED:
                     {
-                        gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", notify = CONNECTED");
+                        gLogger.log(2, "tag = " + TAG + ", notify = CONNECTED");
                         // A new connection clears the previous device's state and disables SET
                         // until INITIALIZE has read the new device's settings.
                         IsKeyActionInitialized = false;
@@ -77,9 +77,10 @@ namespace DalvaTro.View
                         string port = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
                         local_handle = root.device_map[port].handle;
                         handle = local_handle;
-                        // In connection mode 1, requests go to the selected connected device's
-                        // handle if one is chosen; otherwise they fall back to the local handle.
-                        if (LibControl.GetConnectiontMode(handle) == 1)
+                        // In LE multi-connection mode, requests go to the selected connected
+                        // device's handle if one is chosen; otherwise they fall back to the local
+                        // handle.
+                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
                             if (root.selectConnDevice == null)
                             {
@@ -105,7 +106,7 @@ namespace DalvaTro.View
             string port = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
             local_handle = root.device_map[port].handle;
             handle = local_handle;
-            if (LibControl.GetConnectiontMode(handle) == 1)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -117,12 +118,12 @@ namespace DalvaTro.View
                 }
             }
 
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", step = Change KeyAction page");
+            gLogger.log(2, "tag = " + TAG + ", step = Change KeyAction page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", step = Leave KeyAction page");
+            gLogger.log(2, "tag = " + TAG + ", step = Leave KeyAction page");
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -260,13 +261,13 @@ namespace DalvaTro.View
             // This flag must be set before setUiBtnEnableStatus(true), because that method only
             // enables the SET buttons once initialization is complete.
             IsKeyActionInitialized = true;
-            MessageAreaManager.Inst.SendMessage(UiMessageType.KEY_ACTION_INFO, "SUCCESS: INITIALIZED");
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: INITIALIZED");
             setUiBtnEnableStatus(true);
         }
 
         public void SetGestureStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(UiMessageType.KEY_ACTION_INFO, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -276,7 +277,7 @@ namespace DalvaTro.View
             // queried again so that _isAgentRight is current before the next SET chooses a side.
             if (info.extra1 == 401)
             {
-                MessageAreaManager.Inst.SendMessage(UiMessageType.KEY_ACTION_INFO, "RHO notification: Please check audio channel before setting.");
+                MessageAreaManager.Inst.SendMessage(1, "RHO notification: Please check audio channel before setting.");
                 LibControl.GetAgentChannelEx(handle);
             }
         }
@@ -328,21 +329,21 @@ namespace DalvaTro.View
             // Clearing first is required, because Dictionary.Add throws on a duplicate key and
             // this method runs on every connect and every read.
             mComboBoxGroup.Clear();
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LEFT_SINGLE_CLICK, cbLeftSingleClick); // left single click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LEFT_DOUBLE_CLICK, cbLeftDoubleClick); // left double click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LEFT_TRIPLE_CLICK, cbLeftTripleClick); // left triple click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LEFT_LONG_PRESS, cbLeftLongPress); // left long press
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LEFT_DLONG_PRESS, cbLeftDLong); // left d-long press
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.RIGHT_SINGLE_CLICK, cbRightSingleClick); // right single click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.RIGHT_DOUBLE_CLICK, cbRightDoubleClick); // right double click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.RIGHT_TRIPLE_CLICK, cbRightTripleClick); // right triple click
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.RIGHT_LONG_PRESS, cbRightLongPress); // right long press
-            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.RIGHT_DLONG_PRESS, cbRightDLong); // right d-long press
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.SINGLE_TAP_LEFT, cbLeftSingleClick); // left single click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_LEFT, cbLeftDoubleClick); // left double click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_LEFT, cbLeftTripleClick); // left triple click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LONG_PRESS_LEFT, cbLeftLongPress); // left long press
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.DLONG_LEFT, cbLeftDLong); // left d-long press
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.SINGLE_TAP_RIGHT, cbRightSingleClick); // right single click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_RIGHT, cbRightDoubleClick); // right double click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_RIGHT, cbRightTripleClick); // right triple click
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.LONG_PRESS_RIGHT, cbRightLongPress); // right long press
+            mComboBoxGroup.Add((int)GardavexGestureInfo.GestureId.DLONG_RIGHT, cbRightDLong); // right d-long press
         }
 
         private void btnInitialize_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", step = btnInitialize_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnInitialize_Click");
 
             // Buttons stay disabled until a success or failure callback calls
             // setUiBtnEnableStatus(true). This stops overlapping requests on the same handle.
@@ -361,14 +362,14 @@ namespace DalvaTro.View
 
         /// <summary>
         /// Converts a combo box string to an action id. Any string not listed here, including
-        /// DEFAULT, becomes ActionId.DEFAULT. Keep it in step with getKeyActionString and the
-        /// option lists in initKeyActionSelections.
+        /// DEFAULT, becomes ActionId.ACTION_DEFAULT. Keep it in step with getKeyActionString and
+        /// the option lists in initKeyActionSelections.
         /// </summary>
         private int getKeyActionId(string keyActionString)
         {
             if (keyActionString == "DISABLE")
             {
-                return (int)GardavexGestureInfo.ActionId.DISABLE;
+                return (int)GardavexGestureInfo.ActionId.ACTION_NONE;
             }
             else if (keyActionString == "VOLUME_UP")
             {
@@ -380,19 +381,19 @@ namespace DalvaTro.View
             }
             else if (keyActionString == "FORWARD")
             {
-                return (int)GardavexGestureInfo.ActionId.FORWARD;
+                return (int)GardavexGestureInfo.ActionId.NEXT_TRACK;
             }
             else if (keyActionString == "BACKWARD")
             {
-                return (int)GardavexGestureInfo.ActionId.BACKWARD;
+                return (int)GardavexGestureInfo.ActionId.PREVIOUS_TRACK;
             }
             else if (keyActionString == "PLAY/PAUSE")
             {
-                return (int)GardavexGestureInfo.ActionId.PLAY;
+                return (int)GardavexGestureInfo.ActionId.PLAY_PAUSE;
             }
             else if (keyActionString == "ANC/PASSTHROUGH")
             {
-                return (int)GardavexGestureInfo.ActionId.ANC_PT;
+                return (int)GardavexGestureInfo.ActionId.SWITCH_ANC_AND_PASSTHROUGH;
             }
             else if (keyActionString == "ANC")
             {
@@ -456,7 +457,7 @@ namespace DalvaTro.View
             }
             else
             {// "DEFAULT"
-                return (int)GardavexGestureInfo.ActionId.DEFAULT;
+                return (int)GardavexGestureInfo.ActionId.ACTION_DEFAULT;
             }
         }
 
@@ -466,7 +467,7 @@ namespace DalvaTro.View
         /// </summary>
         private string getKeyActionString(int keyActionId)
         {
-            if (keyActionId == (int)GardavexGestureInfo.ActionId.DISABLE)
+            if (keyActionId == (int)GardavexGestureInfo.ActionId.ACTION_NONE)
             {
                 return "DISABLE";
             }
@@ -478,19 +479,19 @@ namespace DalvaTro.View
             {
                 return "VOLUME_DOWN";
             }
-            else if (keyActionId == (int)GardavexGestureInfo.ActionId.FORWARD)
+            else if (keyActionId == (int)GardavexGestureInfo.ActionId.NEXT_TRACK)
             {
                 return "FORWARD";
             }
-            else if (keyActionId == (int)GardavexGestureInfo.ActionId.BACKWARD)
+            else if (keyActionId == (int)GardavexGestureInfo.ActionId.PREVIOUS_TRACK)
             {
                 return "BACKWARD";
             }
-            else if (keyActionId == (int)GardavexGestureInfo.ActionId.PLAY)
+            else if (keyActionId == (int)GardavexGestureInfo.ActionId.PLAY_PAUSE)
             {
                 return "PLAY/PAUSE";
             }
-            else if (keyActionId == (int)GardavexGestureInfo.ActionId.ANC_PT)
+            else if (keyActionId == (int)GardavexGestureInfo.ActionId.SWITCH_ANC_AND_PASSTHROUGH)
             {
                 return "ANC/PASSTHROUGH";
             }
@@ -576,46 +577,46 @@ namespace DalvaTro.View
                 {
                     // SelectedItem is not null here because initKeyActionSelections sets every box
                     // to index 0, and updates only change which item is selected.
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_SINGLE_CLICK, getKeyActionId(cbLeftSingleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_DOUBLE_CLICK, getKeyActionId(cbLeftDoubleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_TRIPLE_CLICK, getKeyActionId(cbLeftTripleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_LONG_PRESS, getKeyActionId(cbLeftLongPress.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_DLONG_PRESS, getKeyActionId(cbLeftDLong.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.SINGLE_TAP_RIGHT, getKeyActionId(cbLeftSingleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_RIGHT, getKeyActionId(cbLeftDoubleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_RIGHT, getKeyActionId(cbLeftTripleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LONG_PRESS_RIGHT, getKeyActionId(cbLeftLongPress.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DLONG_RIGHT, getKeyActionId(cbLeftDLong.SelectedItem.ToString())));
                 }
                 if (update_right)
                 {
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_SINGLE_CLICK, getKeyActionId(cbRightSingleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_DOUBLE_CLICK, getKeyActionId(cbRightDoubleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_TRIPLE_CLICK, getKeyActionId(cbRightTripleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_LONG_PRESS, getKeyActionId(cbRightLongPress.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_DLONG_PRESS, getKeyActionId(cbRightDLong.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.SINGLE_TAP_LEFT, getKeyActionId(cbRightSingleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_LEFT, getKeyActionId(cbRightDoubleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_LEFT, getKeyActionId(cbRightTripleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LONG_PRESS_LEFT, getKeyActionId(cbRightLongPress.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DLONG_LEFT, getKeyActionId(cbRightDLong.SelectedItem.ToString())));
                 }
             }
             else
             {
                 if (update_left)
                 {
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_SINGLE_CLICK, getKeyActionId(cbLeftSingleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_DOUBLE_CLICK, getKeyActionId(cbLeftDoubleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_TRIPLE_CLICK, getKeyActionId(cbLeftTripleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_LONG_PRESS, getKeyActionId(cbLeftLongPress.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LEFT_DLONG_PRESS, getKeyActionId(cbLeftDLong.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.SINGLE_TAP_LEFT, getKeyActionId(cbLeftSingleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_LEFT, getKeyActionId(cbLeftDoubleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_LEFT, getKeyActionId(cbLeftTripleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LONG_PRESS_LEFT, getKeyActionId(cbLeftLongPress.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DLONG_LEFT, getKeyActionId(cbLeftDLong.SelectedItem.ToString())));
                 }
                 if (update_right)
                 {
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_SINGLE_CLICK, getKeyActionId(cbRightSingleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_DOUBLE_CLICK, getKeyActionId(cbRightDoubleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_TRIPLE_CLICK, getKeyActionId(cbRightTripleClick.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_LONG_PRESS, getKeyActionId(cbRightLongPress.SelectedItem.ToString())));
-                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.RIGHT_DLONG_PRESS, getKeyActionId(cbRightDLong.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.SINGLE_TAP_RIGHT, getKeyActionId(cbRightSingleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DOUBLE_TAP_RIGHT, getKeyActionId(cbRightDoubleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.TRIPLE_TAP_RIGHT, getKeyActionId(cbRightTripleClick.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.LONG_PRESS_RIGHT, getKeyActionId(cbRightLongPress.SelectedItem.ToString())));
+                    to_set_key_action.Add(new GardavexGestureInfo((int)GardavexGestureInfo.GestureId.DLONG_RIGHT, getKeyActionId(cbRightDLong.SelectedItem.ToString())));
                 }
             }
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", variable = Update left: " + update_left);
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", variable = Update right: " + update_right);
+            gLogger.log(2, "tag = " + TAG + ", variable = Update left: " + update_left);
+            gLogger.log(2, "tag = " + TAG + ", variable = Update right: " + update_right);
 
             mToSetGestureSettings = to_set_key_action;
 
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", variable = gesture info: " + getGestureInfoListString(mToSetGestureSettings));
+            gLogger.log(2, "tag = " + TAG + ", variable = gesture info: " + getGestureInfoListString(mToSetGestureSettings));
         }
 
         /// <summary>
@@ -642,7 +643,7 @@ namespace DalvaTro.View
 
         private void btnSetLeftKetAction_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", step = btnSetLeftKetAction_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetLeftKetAction_Click");
 
             setUiBtnEnableStatus(false);
 
@@ -671,7 +672,7 @@ namespace DalvaTro.View
 
         private void btnSetRightKetAction_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.DEBUG_LOG, "tag = " + TAG + ", step = btnSetRightKetAction_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetRightKetAction_Click");
 
             setUiBtnEnableStatus(false);
 

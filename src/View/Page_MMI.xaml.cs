@@ -98,7 +98,7 @@ namespace DalvaTro.View
             switch (type)
             {
                 case MainWindow.SituationType.CONNECTED:
-                    gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", notify = CONNECTED");
+                    gLogger.log(2, "tag = " + TAG + ", notify = CONNECTED");
                     DeviceType = "";
                     AgentChannel = "";
                     PartnerChannel = "";
@@ -200,9 +200,9 @@ namespace DalvaTro.View
                     string key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
                     local_handle = root.device_map[key].handle;
                     handle = local_handle;
-                    // In connection mode 1, the selected connected device's handle is used when
-                    // one is chosen. Otherwise the local handle is kept.
-                    if (LibControl.GetConnectiontMode(handle) == 1)
+                    // In LE multi-connection mode, the selected connected device's handle is
+                    // used when one is chosen. Otherwise the local handle is kept.
+                    if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                     {
                         if (root.selectConnDevice == null)
                         {
@@ -231,7 +231,7 @@ namespace DalvaTro.View
             String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
             local_handle = root.device_map[key].handle;
             handle = local_handle;
-            if (LibControl.GetConnectiontMode(handle) == 1)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -242,13 +242,13 @@ namespace DalvaTro.View
                     handle = root.selectConnDevice.device_handle_id;
                 }
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = Change MMI page");
+            gLogger.log(2, "tag = " + TAG + ", step = Change MMI page");
         }
 
         public void unregisterUiResultCallback()
         {
 
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = Leave MMI page");
+            gLogger.log(2, "tag = " + TAG + ", step = Leave MMI page");
         }
 
         #endregion
@@ -542,7 +542,7 @@ namespace DalvaTro.View
             PreferredProtocol = ((ConnectionProtocol)my_info.preferred_protocol).ToString() + (_isPartnerExisit ? (", " + ((ConnectionProtocol)partner_info.preferred_protocol).ToString()) : "");
             DeviceUid = byteArrToString(my_info.device_uid, 64) + (_isPartnerExisit ? (", " + byteArrToString(partner_info.device_uid, 64)) : "");
              
-        MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " +info.msgID.ToString());
+        MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " +info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
         #endregion
@@ -604,12 +604,12 @@ namespace DalvaTro.View
 
             if (_isInitializing)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: INITIALIZED");
+                MessageAreaManager.Inst.SendMessage(1, "SUCCESS: INITIALIZED");
                 _isInitializing = false;
             }
             else
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+                MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             }
 
             _isInitialized = true;
@@ -644,7 +644,7 @@ namespace DalvaTro.View
                     RightLevel = _isPartnerExisit ? right.ToString() : "NA";
                 }
             }
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
         #endregion
@@ -659,20 +659,20 @@ namespace DalvaTro.View
             byte onoff = (byte)info.extra1;
             if (onoff != 0 && onoff != 1)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of autoPlayPause onoff is invalid: "+ onoff.ToString() + " (valid: 0 or 1)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of autoPlayPause onoff is invalid: "+ onoff.ToString() + " (valid: 0 or 1)");
                 setUiBtnEnableStatus(true);
                 return;
             }
             updateAutoPlayPauseStatusUi(onoff);
 
             IsAutoPlayPauseStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetAutoPlayPauseStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
         #endregion
@@ -685,13 +685,13 @@ namespace DalvaTro.View
             updateAutoPowerOffStatusUi(interval);
 
             IsAutoPowerOffStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetAutoPowerOffStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
         #endregion
@@ -703,13 +703,13 @@ namespace DalvaTro.View
             updateMultiAiStatusUi(ai);
 
             IsMultiAiStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetMultiAiStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
         #endregion
@@ -717,7 +717,7 @@ namespace DalvaTro.View
 
         public void SetFindMeStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -729,25 +729,25 @@ namespace DalvaTro.View
             byte mode = (byte)info.extra1;
             if (mode != 1 && mode != 2)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of smartSwitch mode is invalid: " + mode.ToString() + " (valid: 1 or 2)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of smartSwitch mode is invalid: " + mode.ToString() + " (valid: 1 or 2)");
                 setUiBtnEnableStatus(true);
                 return;
             }
             updateSmartSwitchStatusUi(mode);
 
             IsSmartSwitchStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetSmartSwitchStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         /// <summary>
-        /// Sealing counts a side as ready only when its result is SUCCESS. Unlike the other result
+        /// Sealing counts a side as ready only when its result is READY. Unlike the other result
         /// handlers, no success message is sent.
         /// </summary>
         public void SealingStatusUpdateUI(Page_Connection.MsgInfo info)
@@ -755,15 +755,15 @@ namespace DalvaTro.View
             GardavexSealingInfo.ResultId left = (GardavexSealingInfo.ResultId)((int)info.extra1);
             GardavexSealingInfo.ResultId right = (GardavexSealingInfo.ResultId)((int)info.extra2);
 
-            if (left == GardavexSealingInfo.ResultId.SUCCESS && right == GardavexSealingInfo.ResultId.SUCCESS)
+            if (left == GardavexSealingInfo.ResultId.READY && right == GardavexSealingInfo.ResultId.READY)
             {
                 SealingStatusString = "Both left and right are ready.";
             }
-            else if (left == GardavexSealingInfo.ResultId.SUCCESS)
+            else if (left == GardavexSealingInfo.ResultId.READY)
             {
                 SealingStatusString = "Left is ready.";
             }
-            else if (right == GardavexSealingInfo.ResultId.SUCCESS)
+            else if (right == GardavexSealingInfo.ResultId.READY)
             {
                 SealingStatusString = "Right is ready.";
             }
@@ -779,20 +779,20 @@ namespace DalvaTro.View
             byte onoff = (byte)info.extra1;
             if (onoff != 0 && onoff != 1)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of touch onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of touch onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
                 setUiBtnEnableStatus(true);
                 return;
             }
             updateTouchStatusUi(onoff);
 
             IsTouchStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetTouchStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -802,7 +802,7 @@ namespace DalvaTro.View
             short level = (short)info.extra2;
             if (onoff != 0 && onoff != 1)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of sidetone onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of sidetone onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
                 setUiBtnEnableStatus(true);
                 return;
             }
@@ -810,7 +810,7 @@ namespace DalvaTro.View
             // it is reported as a failure and is not shown.
             if (level < -40 || level > 24)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of sidetone level is invalid: " + level.ToString() + " (valid: -40~24)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of sidetone level is invalid: " + level.ToString() + " (valid: -40~24)");
                 setUiBtnEnableStatus(true);
                 return;
             }
@@ -818,14 +818,14 @@ namespace DalvaTro.View
             updateSidetoneStateUi(onoff, level);
 
             IsSidetoneStateInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
 
         }
 
         public void SetSideToneStateUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -835,20 +835,20 @@ namespace DalvaTro.View
             updateVoicePromptsStatusUi((GardavexVoicePromptsInfo.Language)language);
 
             IsVoicePromptsInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
 
         public void SetVoicePromptsStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetFactoryResetUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -858,20 +858,20 @@ namespace DalvaTro.View
 
             if (onoff != 0 && onoff != 1)
             {
-                MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "FAIL: value of advancedPassthrough onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of advancedPassthrough onoff is invalid: " + onoff.ToString() + " (valid: 0 or 1)");
                 setUiBtnEnableStatus(true);
                 return;
             }
             updateAdvancedPassthroughStatusUi(onoff);
 
             IsAdvancedPassthroughStatusInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
         public void SetAdvancedPassthroughStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -882,7 +882,7 @@ namespace DalvaTro.View
 
             updateAncUi(setting);
             IsAncInitialized = true;
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -901,7 +901,7 @@ namespace DalvaTro.View
             // An onoff value of 255 matches neither branch in updateSidetoneStateUi. Only the
             // level label and slider are updated, and the on/off radios keep their state.
             updateSidetoneStateUi(255, sidetone_level);
-            MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "NOTIFY_SIDETONE_LEVEL: " + sidetone_level.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "NOTIFY_SIDETONE_LEVEL: " + sidetone_level.ToString());
         }
         #endregion
         #region Utility function
@@ -1290,7 +1290,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnInitialize_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnInitialize_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnInitialize_Click");
             _isInitializing = true;
 
             LibControl.CheckRemoteStatusEx(handle);
@@ -1300,13 +1300,13 @@ namespace DalvaTro.View
         }
         private void btnIsTwsConnected_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnIsTwsConnected_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnIsTwsConnected_Click");
             LibControl.GetTwsConnectStatusEx(handle);
         }
 
         private void btnGetDeviceInfo_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetDeviceInfo_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetDeviceInfo_Click");
             LibControl.GetDeviceInfoEx(handle);
         }
 
@@ -1315,7 +1315,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnSetDeviceName_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSetDeviceName_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetDeviceName_Click");
 
             string name = tbDeviceName.Text.ToString();
             if (name.Length == 0)
@@ -1328,13 +1328,13 @@ namespace DalvaTro.View
 
         private void btnGetBatteryInfo_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetBatteryInfo_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetBatteryInfo_Click");
             LibControl.GetBatteryInfoEx(handle);
         }
 
         private void btnGetAncSetting_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetAncSetting_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetAncSetting_Click");
             LibControl.GetAncSettingsEx(handle);
         }
 
@@ -1343,7 +1343,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnSaveAncSetting_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSaveAncSetting_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSaveAncSetting_Click");
             LibControl.AncSettings setting = getCurrentAncSetting();
             setting.anc_mode = _ancMode;
             LibControl.SetAncSettingsEx(handle, setting, 1);
@@ -1351,7 +1351,7 @@ namespace DalvaTro.View
 
         private void btnGetAutoPlayPauseStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetAutoPlayPauseStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetAutoPlayPauseStatus_Click");
             LibControl.GetAutoPlayPauseStatusEx(handle);
         }
 
@@ -1360,7 +1360,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnSetPowerOffStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSetPowerOffStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetPowerOffStatus_Click");
 
             int interval = 0;
             if (int.TryParse(tbPowerOffInterval.Text.ToString(), out interval) == false)
@@ -1374,7 +1374,7 @@ namespace DalvaTro.View
 
         private void btnGetMultiAiStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetMultiAiStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetMultiAiStatus_Click");
             LibControl.GetMultiAIStatusEx(handle);
         }
 
@@ -1384,7 +1384,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnSetMultiAiStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSetMultiAiStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetMultiAiStatus_Click");
             int ai_value = -1;
             if (cbAi.SelectedValue.ToString().Contains(GardavexMultiAiInfo.AI.SIRI_AI.ToString()))
             {
@@ -1411,7 +1411,7 @@ namespace DalvaTro.View
 
         private void btnGetPowerOffStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetPowerOffStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetPowerOffStatus_Click");
             LibControl.GetAutoPowerOffStatusEx(handle);
         }
 
@@ -1421,32 +1421,32 @@ namespace DalvaTro.View
         /// </summary>
         private void btnGetSealingStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetSealingStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetSealingStatus_Click");
             SealingStatusString = "";
             LibControl.GetSealingStatusEx(handle);
         }
 
         private void btnGetSmartSwitchStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetSmartSwitchStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetSmartSwitchStatus_Click");
             LibControl.GetSmartSwitchStatusEx(handle);
         }
 
         private void btnGetTouchStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetTouchStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetTouchStatus_Click");
             LibControl.GetTouchStatusEx(handle);
         }
 
         private void btnGetSidetoneState_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetSidetoneState_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetSidetoneState_Click");
             LibControl.GetSidetoneStateEx(handle);
         }
 
         private void btnGetVoicePromptsStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetVoicePromptsStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetVoicePromptsStatus_Click");
             LibControl.GetVoicePromptsStatusEx(handle);
         }
 
@@ -1458,7 +1458,7 @@ namespace DalvaTro.View
         /// </summary>
         private void btnSetVoicePromptsStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSetVoicePromptsStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetVoicePromptsStatus_Click");
             byte language = 0;
 
             if (cbVoicePromptsIndex.SelectedValue.ToString().Contains(GardavexVoicePromptsInfo.Language.UNKNOWN.ToString()))
@@ -1515,13 +1515,13 @@ namespace DalvaTro.View
 
         private void btnGetAdvancedPassthroughStatus_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnGetAdvancedPassthroughStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnGetAdvancedPassthroughStatus_Click");
             LibControl.GetAdvancedPassthroughStatusEx(handle);
         }
 
         private void btnSetFactoryReset_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = btnSetFactoryReset_Click");
+            gLogger.log(2, "tag = " + TAG + ", step = btnSetFactoryReset_Click");
             LibControl.SetFactoryResetEx(handle);
         }
         #endregion
@@ -1638,8 +1638,8 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = ANC_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", variable = IsAncInitialized: " + IsAncInitialized.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = ANC_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", variable = IsAncInitialized: " + IsAncInitialized.ToString());
             if (IsAncInitialized == false)
             {
                 return;
@@ -1666,7 +1666,7 @@ namespace DalvaTro.View
                     // though the device was not changed.
                     if (value < 0)
                     {
-                        MessageAreaManager.Inst.SendMessage(MessageArea.MessageType.NORMAL, "The window to choose ANC mode is closed.");
+                        MessageAreaManager.Inst.SendMessage(1, "The window to choose ANC mode is closed.");
                         return;
                     }
                     _ancMode = (int)value;
@@ -1694,7 +1694,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = AutoPlayPause_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = AutoPlayPause_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             /* for preventing mis-trigger the function by loading autoPlayPause status from device */
             if (_isUpdateAutoPlayPause)
             {
@@ -1726,7 +1726,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = FindMe_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = FindMe_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             int side = 0;
             int med = 0;
             if (rdbFindMeLeft.IsChecked.Value == true)
@@ -1760,7 +1760,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = SmartSwitch_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = SmartSwitch_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             /* for preventing mis-trigger the function by loading smartSwitch status from device */
             if (_isUpdateSmartSwitch)
             {
@@ -1787,7 +1787,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = Touch_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = Touch_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             /* for preventing mis-trigger the function by loading touch status from device */
             if (_isUpdateTouch)
             {
@@ -1842,7 +1842,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = Sidetone_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = Sidetone_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             /* for preventing mis-trigger the function by loading sidetone state from device */
             if (_isUpdateSidetone)
             {
@@ -1877,7 +1877,7 @@ namespace DalvaTro.View
             {
                 return;
             }
-            gLogger.log(FileLogger.MsgType.LL_2, "tag = " + TAG + ", step = AdvancedPassthrough_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
+            gLogger.log(2, "tag = " + TAG + ", step = AdvancedPassthrough_RadioButton_Checked " + ((RadioButton)sender).Content.ToString());
             /* for preventing mis-trigger the function by loading advancedPassthrough status from device */
             if (_isUpdateAdvancedPassthru)
             {

@@ -80,7 +80,7 @@ namespace DalvaTro.View
 
                 handle = local_handle;
                 // If connection mode is spp/rmt, device control command(s) needs to be performed over SPP/RMT
-                if (LibControl.GetConnectiontMode(handle) == 1)
+                if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                 {
                     if (root.selectConnDevice != null)
                     {
@@ -103,7 +103,7 @@ namespace DalvaTro.View
 
             handle = local_handle;
             // If connection mode is spp/rmt, device control command(s) needs to be performed over SPP/RMT
-            if (LibControl.GetConnectiontMode(handle) == 1)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice != null)
                 {

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using DalvaTro.Elements;
 using DalvaTro.Logger;
 using System.Windows.Data;
 using System.Globalization;
@@ -102,7 +103,7 @@ namespace DalvaTro.View
         {
             if (type == SituationType.CONNECTED)
             {
-                gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = CONNECTED");
+                gLogger.log(1, "tag = " + TAG + ", step = CONNECTED");
 
                 btnOpenFile.IsEnabled = true;
                 btnOpenPartnerFile.IsEnabled = true;
@@ -112,12 +113,12 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {
-            gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = Change Stress DFU page");
+            gLogger.log(1, "tag = " + TAG + ", step = Change Stress DFU page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = Leave Stress DFU page");
+            gLogger.log(1, "tag = " + TAG + ", step = Leave Stress DFU page");
         }
 
         private void cbDeviceType_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -136,7 +137,7 @@ namespace DalvaTro.View
 
         public void btnConnect_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = btnConnect_Click");
+            gLogger.log(1, "tag = " + TAG + ", step = btnConnect_Click");
             // Both connection buttons stay disabled until an open-done report or a validation
             // failure enables them again.
             setButtonStatus(false);
@@ -198,7 +199,7 @@ namespace DalvaTro.View
                     MessageBox.Show("Please check user defined VID/PID are valid.\r\n(ex: VID=0x0E8D, PID=0x0808)");
                     return;
                 }
-                gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", mVid = " + mVid.ToString("X2") + ", mPid = " +
+                gLogger.log(1, "tag = " + TAG + ", mVid = " + mVid.ToString("X2") + ", mPid = " +
                     mPid.ToString("X2") + ", conn_dev_type = " + dev_type.ToString() + 
                     "target_dev_type = " + DalvaTroEnum.LOCAL.ToString());
                 init_param.vid = (short)mVid; init_param.pid = (short)mPid;
@@ -223,7 +224,7 @@ namespace DalvaTro.View
 
         public void btnDisconnect_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = btnDisconnect_Click");
+            gLogger.log(1, "tag = " + TAG + ", step = btnDisconnect_Click");
             root.notifyAllUiForStressTest(MainWindow.SituationType.DISCONNECTED);
             setButtonStatus(false);
             this.close();
@@ -246,7 +247,7 @@ namespace DalvaTro.View
         {
             gLogger.initFileLogger("./ThirdPartyLib/log4net.config", "Device0", true);
             printlog = gLogger.log;
-            gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", step = init logger");
+            gLogger.log(1, "tag = " + TAG + ", step = init logger");
         }
 
         public void close()
@@ -336,9 +337,9 @@ namespace DalvaTro.View
             // and PID as eight hex digits. If that report has not arrived, this lookup throws
             // KeyNotFoundException.
             local_handle = device_map[key].handle; handle = local_handle;
-            // In partner mode the DFU targets the selected connected device's handle when there is
-            // one. Otherwise it stays on the local dongle or headset handle.
-            if (GetConnectiontMode(handle) == (int)DUAL_TONE_RADIO_MODE.BT_TO_PARTNER)
+            // In LE multi-connection mode the DFU targets the selected connected device's handle
+            // when there is one. Otherwise it stays on the local dongle or headset handle.
+            if (GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (selectConnDevice == null) { handle = local_handle; }
                 else { handle = selectConnDevice.device_handle_id; }
@@ -472,7 +473,7 @@ namespace DalvaTro.View
                         mCount++;
                         txtCount.Text = mCount.ToString();
                         MessageAreaManager.Inst.SendMessage(1, "Finish Test: " + mCount);
-                        gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", Finish Test: " + mCount);
+                        gLogger.log(1, "tag = " + TAG + ", Finish Test: " + mCount);
 
                         if (mCount < mTestCount)
                         {
@@ -523,7 +524,7 @@ namespace DalvaTro.View
                                 if (this.mIsConnected == true)
                                 {
                                     MessageAreaManager.Inst.SendMessage(1, "Connect Success");
-                                    gLogger.log(FileLogger.Level.INFO, "tag = " + TAG + ", notify = connected");
+                                    gLogger.log(1, "tag = " + TAG + ", notify = connected");
                                 }
                                 else
                                 {

@@ -105,11 +105,11 @@ namespace DalvaTro.View
                         local_handle = root.device_map[key].handle;
                         this.handle = local_handle;
                        
-                        // In left/right earbud mode, commands go to the selected earbud's handle
+                        // In LE multi-connection mode, commands go to the selected device's handle
                         // instead of the dongle's own handle.
-                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
-                            // With no earbud selected, the dongle handle is kept and the method
+                            // With no device selected, the dongle handle is kept and the method
                             // returns before the break.
                             if (root.selectConnDevice == null)
                             {
@@ -135,7 +135,7 @@ namespace DalvaTro.View
             local_handle = root.device_map[key].handle;
             this.handle = local_handle;
 
-            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -181,13 +181,13 @@ namespace DalvaTro.View
             byte mode = (byte)info.extra1;
             if (mode != 0 && mode != 1 && mode != 2)
             {
-                MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "FAIL: value of LEA dongle stream mode is invalid: " + (mode).ToString() + " (valid: 0 ~ 2)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of LEA dongle stream mode is invalid: " + (mode).ToString() + " (valid: 0 ~ 2)");
             }
             else
             {
                 updateLeADSModeUi(mode);
                 IsLeADInitialized = true;
-                MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+                MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             }
   
             // The button is re-enabled whether the value was valid or not, so the user can always
@@ -197,7 +197,7 @@ namespace DalvaTro.View
 
         public void SetLeADSModeUpdateUi(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 

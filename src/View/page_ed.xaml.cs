@@ -143,7 +143,7 @@ namespace DalvaTro.View
                         String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
                         local_handle = root.device_map[key].handle;
                         this.handle = local_handle;
-                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
                             if (root.selectConnDevice == null)
                             {
@@ -168,7 +168,7 @@ namespace DalvaTro.View
             String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
             local_handle = root.device_map[key].handle;
             this.handle = local_handle;
-            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -198,13 +198,13 @@ namespace DalvaTro.View
             // initialized flag as they were.
             if (onoff != 0 && onoff != 1)
             {
-                MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "FAIL: value of environment detection onoff is invalid: " + (onoff).ToString() + " (valid: 0 or 1)");
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: value of environment detection onoff is invalid: " + (onoff).ToString() + " (valid: 0 or 1)");
             }
             else
             {
                 updateEnvironmentDetectionStatusUi(onoff);
                 IsEnvironmentDetectionStatusInitialized = true;
-                MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+                MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             }
 
             setUiBtnEnableStatus(true);
@@ -212,7 +212,7 @@ namespace DalvaTro.View
 
         public void SetEnvironmentDetectionStatusUpdateUI(Page_Connection.MsgInfo info)
         {
-            MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 
@@ -234,7 +234,7 @@ namespace DalvaTro.View
             RightStationaryNoise = edInfo.right_stationary_noise.ToString();
 
 
-            MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
             setUiBtnEnableStatus(true);
         }
 

@@ -97,7 +97,7 @@ namespace DalvaTro.View
                         local_handle = root.device_map[key].handle;
                         this.handle = local_handle;
 
-                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+                        if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
                             if (root.selectConnDevice == null)
                             {
@@ -118,7 +118,7 @@ namespace DalvaTro.View
             String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
             local_handle = root.device_map[key].handle;
             this.handle = local_handle;
-            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnLib_ConnectionMode.ConnLib_MODE_EARBUD_L_R)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -146,7 +146,7 @@ namespace DalvaTro.View
             sliderRatio.Value = (int)info.extra1;
             RatioString = "Game Chat Mix Ratio: " + info.extra1.ToString() + " (0~20)";
 
-            MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
         }
 
         public void GameChatVolumeUpdateUI(Page_Connection.MsgInfo info)
@@ -154,7 +154,7 @@ namespace DalvaTro.View
             sliderGameMicVol.Value= (int)info.extra1;
             GameMicVolString = "Game Mic Volume: " + info.extra1.ToString() + " (0~100)";
    
-            MessageAreaManager.Inst.SendMessage(MessageType.SUCCESS, "SUCCESS: " + info.msgID.ToString());
+            MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
         }
         #endregion
 

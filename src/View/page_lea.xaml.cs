@@ -59,7 +59,7 @@ namespace DalvaTro.View
         {
             if (type == MainWindow.SituationType.CONNECTED)
             {
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", notify = CONNECTED");
+                gLogger.log(2, "tag = " + TAG + ", notify = CONNECTED");
                 // The device_map key is VID then PID, each as four uppercase hex digits; vid
                 // 0x0A12 and pid 0x0001 give "0A120001". An absent key throws
                 // KeyNotFoundException.
@@ -89,12 +89,12 @@ namespace DalvaTro.View
             // Refreshes local_handle each time the page is entered, since the device behind the
             // key may have reconnected with a new handle.
             local_handle = root.device_map[key].handle;
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = Change GAME_CHAT_UI page");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = Change GAME_CHAT_UI page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = Leave GAME_CHAT_UI page");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = Leave GAME_CHAT_UI page");
         }
 
         void EnableLeaUiSettings(bool isEnable)
@@ -202,7 +202,7 @@ namespace DalvaTro.View
             // GroupName, so only one should be checked.
             if (RadioNone.IsChecked == true)
             {
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = RadioLocalRemote checked");
+                gLogger.log(2, "tag = " + TAG + ", " + "step = RadioLocalRemote checked");
                 LibControl.SetConnectiontMode(local_handle, LibControl.ConnectionMode.CONNMODE_NONE);
                 EnableLocalCoexistUiSettings(false);
 
@@ -210,7 +210,7 @@ namespace DalvaTro.View
             }
             else if (RadioLocalRemote.IsChecked == true)
             {
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = RadioLocalRemote checked");
+                gLogger.log(2, "tag = " + TAG + ", " + "step = RadioLocalRemote checked");
                 LibControl.SetConnectiontMode(local_handle, LibControl.ConnectionMode.CONNMODE_PURE_LOCAL_BASED);
                 EnableLocalCoexistUiSettings(true);
 
@@ -218,7 +218,7 @@ namespace DalvaTro.View
             }
             else if (RadioLEMultiDevices.IsChecked == true)
             {
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = RadioLEMultiDevices checked");
+                gLogger.log(2, "tag = " + TAG + ", " + "step = RadioLEMultiDevices checked");
                 LibControl.SetConnectiontMode(local_handle, LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED);
                 EnableLeaUiSettings(true);
 
@@ -229,7 +229,7 @@ namespace DalvaTro.View
             }
             else if (RadioCoexist.IsChecked == true)
             {
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = RadioCoexist checked");
+                gLogger.log(2, "tag = " + TAG + ", " + "step = RadioCoexist checked");
                 LibControl.SetConnectiontMode(local_handle, LibControl.ConnectionMode.CONNMODE_LE_COEXIST);
                 EnableLocalCoexistUiSettings(true);
                 GetRemoteDeviceList();
@@ -240,7 +240,7 @@ namespace DalvaTro.View
         
         private void btnScanStart_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnScanStart_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnScanStart_Click");
             scanDataCollection.Clear();
             // The collection is re-bound on each scan. Results arrive one at a time through
             // UpdateLEAScanResult.
@@ -254,7 +254,7 @@ namespace DalvaTro.View
 
         private void btnScanStop_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnScanStop_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnScanStop_Click");
             LibControl.StopScanRemoteDevice(local_handle);
 
         }
@@ -267,7 +267,7 @@ namespace DalvaTro.View
                 return;
             }
 
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnConnect_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnConnect_Click");
             LibControl.ConnParam connParam;
             connParam.type = selectScanItem.type;
             // The new buffer is replaced at once by the scan item's own array, so connParam shares
@@ -281,7 +281,7 @@ namespace DalvaTro.View
         
         private void btnLESelect_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnLESelect_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnLESelect_Click");
             if (connectedListBox.SelectedItem == null)
             {
                 MessageBox.Show("Please select a device");
@@ -312,7 +312,7 @@ namespace DalvaTro.View
         
         private void btnLEActive_Click(object sender, RoutedEventArgs e)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnLEActive_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnLEActive_Click");
             if (connectedListBox.SelectedItem == null)
             {
                 MessageBox.Show("Please select a device");
@@ -339,7 +339,7 @@ namespace DalvaTro.View
                 return;
             }
 
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnDisconnect_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnDisconnect_Click");
             LibControl.ConnParam connParam;
             connParam.type = ((LEConnectDeviceInfo)connectedListBox.SelectedItem).type;
             connParam.le_address = new byte[6];
@@ -356,7 +356,7 @@ namespace DalvaTro.View
                 return;
             }
 
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = btnGetDeviceStatus_Click");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = btnGetDeviceStatus_Click");
             LibControl.ConnParam connParam;
             connParam.type = ((LEConnectDeviceInfo)connectedListBox.SelectedItem).type;
             connParam.le_address = new byte[6];
@@ -410,20 +410,20 @@ namespace DalvaTro.View
             // Blocks the calling thread, which is the UI thread from every caller here, for 1.5 s
             // before asking for the device list.
             Thread.Sleep(1500);
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = GetRemoteDeviceList");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = GetRemoteDeviceList");
             LibControl.QueryRemoteDeviceList(local_handle);
 
         }
 
         public void UpdateRemoteDeviceList(Page_Connection.MsgInfo info)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = UpdateRemoteDeviceList");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = UpdateRemoteDeviceList");
             connDataCollection.Clear();
             connectedListBox.ItemsSource = connDataCollection;
 
             // extra1 carries the device count. Each entry is then fetched by index 0..total-1 from
             // LibControl, and the count is stored on root.
-            int total = info.extra1;
+            int total = (int)info.extra1;
             root.remote_dev_count = total;
             for (int i = 0; i < total; i++)
             {
@@ -445,11 +445,11 @@ namespace DalvaTro.View
                 item.address_str = BitConverter.ToString(address).Replace("-", "");
                 connDataCollection.Add(item);
 
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "variable = address_str: " + item.address_str);
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "variable = group_id: " + item.group_id.ToString());
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "variable = role: " + item.role.ToString());
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "variable = is_connect: " + item.is_connect.ToString());
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "variable = link_type: " + item.link_type.ToString());
+                gLogger.log(2, "tag = " + TAG + ", " + "variable = address_str: " + item.address_str);
+                gLogger.log(2, "tag = " + TAG + ", " + "variable = group_id: " + item.group_id.ToString());
+                gLogger.log(2, "tag = " + TAG + ", " + "variable = role: " + item.role.ToString());
+                gLogger.log(2, "tag = " + TAG + ", " + "variable = is_connect: " + item.is_connect.ToString());
+                gLogger.log(2, "tag = " + TAG + ", " + "variable = link_type: " + item.link_type.ToString());
 
                 MessageAreaManager msgMgr = MessageAreaManager.Inst;
                 msgMgr.SendMessage(1, "StatusCode = " + info.statusCode.ToString() + ", message= address: " + item.address_str);
@@ -458,8 +458,8 @@ namespace DalvaTro.View
 
         public void UpdateAudioActiveDevice(Page_Connection.MsgInfo info)
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = UpdateAudioActiveDevice");
-            int groupId = info.extra1;
+            gLogger.log(2, "tag = " + TAG + ", " + "step = UpdateAudioActiveDevice");
+            int groupId = (int)info.extra1;
 
             // Marks as active the first non-partner device whose group_id matches the reported
             // group. If none matches, the active list stays as it was.

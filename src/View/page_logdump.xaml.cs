@@ -51,7 +51,7 @@ namespace DalvaTro.View
                         handle = root.selectConnDevice.device_handle_id;
                     }
                 }
-                gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "notify = connected");
+                gLogger.log(2, "tag = " + TAG + ", " + "notify = connected");
 
 
             }
@@ -59,7 +59,7 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = Change EXCEPTION DUMP page");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = Change EXCEPTION DUMP page");
 
 
             // Recomputes the target handle each time the page is entered, so a device selected on
@@ -82,7 +82,7 @@ namespace DalvaTro.View
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log(LogLevel.DEBUG, "tag = " + TAG + ", " + "step = Leave EXCEPTION DUMP page");
+            gLogger.log(2, "tag = " + TAG + ", " + "step = Leave EXCEPTION DUMP page");
         }
 
         #region helper
