@@ -254,7 +254,7 @@ namespace DalvaTro.View
 
             // The "MIC" type accepts only a HEADSET package on a headset category; every other
             // combination returns before Request.
-            if (type == "MIC")
+            if (dfuPage.type == "MIC")
             {
                 // This condition is the exact accepting case; the switch below only chooses which
                 // message to show.
@@ -290,7 +290,7 @@ namespace DalvaTro.View
                     return;
                 }
             }
-            else if (type == "DONGLE")
+            else if (dfuPage.type == "DONGLE")
             {
                 if ((deviceType == GardavexProductCategory.AB1565_ULL1_DONGLE || // 1565-ull1 dongle
                deviceType == GardavexProductCategory.AB1565_DUAL_DONGLE ||     // 1565-dual chip(BT part) dongle

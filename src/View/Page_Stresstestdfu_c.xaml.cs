@@ -138,8 +138,8 @@ namespace DalvaTro.View
         public void btnConnect_Click(object sender, RoutedEventArgs e)
         {
             gLogger.log(1, "tag = " + TAG + ", step = btnConnect_Click");
-            // Both connection buttons stay disabled until an open-done report or a validation
-            // failure enables them again.
+            // Both connection buttons stay disabled until an open-done report, a failed open or a
+            // validation failure enables them again.
             setButtonStatus(false);
             InitLogger();
             // The delegate is held in a static field so the garbage collector does not collect it
@@ -214,6 +214,7 @@ namespace DalvaTro.View
                 MessageAreaManager.Inst.SendMessage(1, "[Device0] Unable to open vid: 0x" + init_param.vid.ToString("X4") + ", pid: 0x" + init_param.pid.ToString("X4"));
                 mIsConnected = false;
                 CloseGardavexSDKEx();
+                updateButtonStatusByConnectionStatus();
                 return;
             }
             else
@@ -253,6 +254,8 @@ namespace DalvaTro.View
         public void close()
         {
             CloseGardavexSDKEx();
+            // Emptied so the next open's SDK_MSG_OPEN_DEVICE_DONE is not skipped as a known key.
+            device_map.Clear();
             mIsConnected = false;
         }
 

@@ -118,6 +118,8 @@ namespace DalvaTro.View
 
                 SelectedDeviceBorder.Visibility = System.Windows.Visibility.Visible;
                 GridSelectedDevices.Visibility = System.Windows.Visibility.Visible;
+                btnSelectLEDevice.Visibility = System.Windows.Visibility.Visible;
+                btnActiveLEDevice.Visibility = System.Windows.Visibility.Visible;
             }
             else
             {
