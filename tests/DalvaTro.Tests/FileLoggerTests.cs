@@ -7,6 +7,8 @@ namespace DalvaTro.Tests
 {
     public class FileLoggerTests
     {
+        private static readonly string Config = Path.Combine(AppContext.BaseDirectory, "ThirdPartyLib", "log4net.config");
+
         private static string ReadLog()
         {
             string path = Path.Combine(AppContext.BaseDirectory, "Log", "DalvaTro.log");
@@ -17,27 +19,41 @@ namespace DalvaTro.Tests
                 return reader.ReadToEnd();
         }
 
-        [Fact]
-        public void WritesThroughTheShippedConfigAtLevels0To2AndNothingWhileOff()
+        /// <summary>
+        /// Logs at every level while off, then while on, and checks what reached the shipped config's file.
+        /// </summary>
+        private static void AssertLogsLevels0To2OnlyWhileOn(string loggerName, Action<bool> enable, Action<int, string> log)
         {
-            string config = Path.Combine(AppContext.BaseDirectory, "ThirdPartyLib", "log4net.config");
             string mark = Guid.NewGuid().ToString("N");
+            log(1, mark + " while off");
+            enable(true);
+            log(0, mark + " error");
+            log(1, mark + " info");
+            log(2, mark + " debug");
+            log(3, mark + " unknown level");
+
+            string text = ReadLog();
+            Assert.Contains("ERROR " + loggerName + " - " + mark + " error", text);
+            Assert.Contains("INFO  " + loggerName + " - " + mark + " info", text);
+            Assert.Contains("DEBUG " + loggerName + " - " + mark + " debug", text);
+            Assert.DoesNotContain(mark + " while off", text);
+            Assert.DoesNotContain(mark + " unknown level", text);
+        }
+
+        [Fact]
+        public void FileLoggerWritesThroughTheShippedConfigAtLevels0To2AndNothingWhileOff()
+        {
             FileLogger logger = FileLogger.Instance;
+            logger.initFileLogger(Config, "Device0", false);
+            AssertLogsLevels0To2OnlyWhileOn("Device0", on => logger.EnableLog = on, logger.log);
+        }
 
-            logger.initFileLogger(config, "Device0", false);
-            logger.log(1, mark + " while off");
-            logger.EnableLog = true;
-            logger.log(0, mark + " error");
-            logger.log(1, mark + " info");
-            logger.log(2, mark + " debug");
-            logger.log(3, mark + " unknown level");
-
-            string log = ReadLog();
-            Assert.Contains("ERROR Device0 - " + mark + " error", log);
-            Assert.Contains("INFO  Device0 - " + mark + " info", log);
-            Assert.Contains("DEBUG Device0 - " + mark + " debug", log);
-            Assert.DoesNotContain(mark + " while off", log);
-            Assert.DoesNotContain(mark + " unknown level", log);
+        [Fact]
+        public void FileLogger2KeepsItsOwnLoggerForTheSecondDevice()
+        {
+            FileLogger2 logger = FileLogger2.Instance;
+            logger.initFileLogger(Config, "Device1", false);
+            AssertLogsLevels0To2OnlyWhileOn("Device1", on => logger.EnableLog = on, logger.log);
         }
     }
 }
