@@ -18,7 +18,7 @@ namespace DalvaTro.View
     {
         private int mLogCount = 0;
         private MainWindow root = MainWindow.Current;
-        private String TAG = "Page_DFU";
+        private String TAG = "Page_DFU_Multi";
 	    private FileLogger gLogger = FileLogger.Instance;
 
         public class MsgInfo

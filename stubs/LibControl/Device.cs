@@ -31,6 +31,7 @@ namespace DalvaTro
         static partial void ResetSettings(Device device);
 
         private const int FIRST_LOCAL_HANDLE = 128;
+        private const int OPEN_MS = 200;
 
         private static readonly object sync = new object();
         private static readonly Dictionary<int, Device> localDevices = new Dictionary<int, Device>();
@@ -125,11 +126,14 @@ namespace DalvaTro
                     handles.Add(device.handle, device);
                 }
                 device.open = true;
-                device.result_cb = param.result_cb;
-                device.log_cb = param.log_cb;
+                // An open without callbacks (a second session on the device) keeps the first's.
+                device.result_cb = param.result_cb ?? device.result_cb;
+                device.log_cb = param.log_cb ?? device.log_cb;
                 current = device;
             }
             device.log_cb?.Invoke(1, "open vid 0x" + param.vid.ToString("X4") + ", pid 0x" + param.pid.ToString("X4") + ", handle " + device.handle);
+            // The device takes a moment to open, so the caller is ready for its answer.
+            answers.Add(() => Thread.Sleep(OPEN_MS));
             Answer(device, FlagStatusCode.FLAGSTATUSOK, (int)Sdk_actionFlag.CONNECT, (int)device.category);
             return device.handle;
         }
@@ -155,19 +159,6 @@ namespace DalvaTro
             lock (sync)
             {
                 foreach (Device device in handles.Values)
-                    Close(device);
-            }
-        }
-
-        /// <summary>
-        /// Closes one device. No answer.
-        /// </summary>
-        public static void ClearResourceEx(int handle)
-        {
-            lock (sync)
-            {
-                Device device;
-                if (handles.TryGetValue(handle, out device))
                     Close(device);
             }
         }

@@ -229,6 +229,24 @@ namespace DalvaTro
         }
 
         /// <summary>
+        /// Frees the device's firmware update: a running transfer stops and the files and the
+        /// transferred firmware are dropped. No answer.
+        /// </summary>
+        public static void ClearResourceEx(int handle)
+        {
+            Device device = Find(handle);
+            if (device == null)
+                return;
+            lock (sync)
+            {
+                device.transfer = 0;
+                device.newFirmwareVersion = null;
+                device.agentPath = "";
+                device.partnerPath = "";
+            }
+        }
+
+        /// <summary>
         /// Writes the file to a custom partition of the device opened last: 0, or -1 when the file
         /// can't be read.
         /// </summary>
