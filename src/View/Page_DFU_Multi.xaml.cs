@@ -108,7 +108,7 @@ namespace DalvaTro.View
                     txtFilename.Text = "";
                     txtPartnerFilename.Text = "";
 
-                    gLogger.log((int)1, "tag = " + TAG + ", notify = CONNECTED");
+                    gLogger.log(1, "tag = " + TAG + ", notify = CONNECTED");
 
                     startMsgThread();
                     break;
@@ -120,12 +120,12 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {
-            gLogger.log((int)1, "tag = " + TAG + ", step = Change DFU page");
+            gLogger.log(1, "tag = " + TAG + ", step = Change DFU page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log((int)1, "tag = " + TAG + ", step = Leave DFU page");
+            gLogger.log(1, "tag = " + TAG + ", step = Leave DFU page");
         }
 #endregion
 
@@ -192,7 +192,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log((int)0, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
+                    gLogger.log(0, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -420,7 +420,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log((int)0, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
+                    gLogger.log(0, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -626,7 +626,7 @@ namespace DalvaTro.View
         /// </summary>
         public void CancelDfu()
         {
-            gLogger.log((int)1, "tag = " + TAG + ", step = CancelDfu");
+            gLogger.log(1, "tag = " + TAG + ", step = CancelDfu");
             LibControl.StopDataTransfer();
         }
 
@@ -816,7 +816,7 @@ namespace DalvaTro.View
 
             msgQueue.Clear();
             msgQueue2.Clear();
-            gLogger.log((int)1, "tag = " + TAG + ", step = startMsgThread");
+            gLogger.log(1, "tag = " + TAG + ", step = startMsgThread");
             isRunning = true;
             mMsgProcessThread = new Thread(updateMsg);
             mMsgProcessThread.Start();
@@ -841,7 +841,7 @@ namespace DalvaTro.View
                     {
                         if (mMsgProcessThread != null)
                         {
-                            gLogger.log((int)1, "tag = " + TAG + ", step = stopRxThread");
+                            gLogger.log(1, "tag = " + TAG + ", step = stopRxThread");
                             isRunning = false;
                             mMsgProcessThread.Abort();
                             mMsgProcessThread.Join(1000);
@@ -855,7 +855,7 @@ namespace DalvaTro.View
             }
             catch (Exception e)
             {
-                gLogger.log((int)0, "tag = " + TAG + ", " + e.StackTrace.ToString());
+                gLogger.log(0, "tag = " + TAG + ", " + e.StackTrace.ToString());
             }
 
             mMsgProcessThread = null;
@@ -888,7 +888,7 @@ namespace DalvaTro.View
                                 MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                 btnCommit.IsEnabled = true;
                                 btnStartDFU.IsEnabled = false;
-                                gLogger.log((int)1, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                gLogger.log(1, "tag = " + TAG + ", status = STATUS_REBOOT");
                                 break;
                             }
                         case (int)StatusCode.STATUS_FAIL:
@@ -1044,7 +1044,7 @@ namespace DalvaTro.View
                                     MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                     btnProgramCommit.IsEnabled = true;
                                     btnStartDFU.IsEnabled = false;
-                                    gLogger.log((int)1, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                    gLogger.log(1, "tag = " + TAG + ", status = STATUS_REBOOT");
                                     break;
                                 }
                             case (int)StatusCode.STATUS_FAIL:
