@@ -370,9 +370,13 @@ namespace DalvaTro
             AnswerSetting(handle, Sdk_actionFlag.GET_GAME_CHAT_RATIO, d => d.gameChatRatio);
         }
 
+        /// <summary>
+        /// The device reports the new value as it does for a Get, so the page shows it.
+        /// </summary>
         public static void SetGameChatMixRatioEx(int handle, int ratio)
         {
             ChangeSetting(handle, (int)MessageID.SET_GAME_CHAT_BALANCE_SETTINGS, d => d.gameChatRatio = ratio);
+            GetGameChatMixRatioEx(handle);
         }
 
         public static void GetGameMicVolumeEx(int handle)
@@ -383,6 +387,7 @@ namespace DalvaTro
         public static void SetGameMicVolumeEx(int handle, int volume)
         {
             ChangeSetting(handle, (int)MessageID.SET_GAME_CHAT_BALANCE_SETTINGS, d => d.gameMicVolume = volume);
+            GetGameMicVolumeEx(handle);
         }
 
         public static void GetLeaDongleStreamModeEx(int handle)
