@@ -38,6 +38,10 @@ namespace DalvaTro
         private static readonly Dictionary<int, Device> handles = new Dictionary<int, Device>();
         private static readonly BlockingCollection<Action> answers = new BlockingCollection<Action>();
         private static Device current;
+        /// <summary>
+        /// Number of the last background run started (a transfer, a scan, a log dump).
+        /// </summary>
+        private static int lastRun;
 
         static LibControl()
         {

@@ -30,7 +30,6 @@ namespace DalvaTro
         private const int VERSION_SIZE = 28;
         private const int TRANSFER_STEP_MS = 20;
 
-        private static int lastTransfer;
 
         /// <summary>
         /// A firmware file's bytes, or null when it is missing or empty.
@@ -145,7 +144,7 @@ namespace DalvaTro
             int transfer;
             lock (sync)
             {
-                transfer = ++lastTransfer;
+                transfer = ++lastRun;
                 device.transfer = transfer;
                 device.newFirmwareVersion = null;
             }

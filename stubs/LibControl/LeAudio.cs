@@ -41,7 +41,6 @@ namespace DalvaTro
         private const int LOG_DUMP_STEP_MS = 100;
 
         private static List<Device> inRange;
-        private static int lastRun;
 
         /// <summary>
         /// The remote devices in range of a dongle, created once (under sync). Each has a handle of

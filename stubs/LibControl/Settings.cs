@@ -40,7 +40,6 @@ namespace DalvaTro
             public GardavexMmiState mmiState = GardavexMmiState.HFP_INCOMING;
         }
 
-        private const int INFO_FIELD_SIZE = 64;
         private static readonly int[] EQ_FREQUENCIES = { 32, 64, 125, 250, 500, 1000, 2000, 4000, 8000, 16000 };
 
         static partial void ResetSettings(Device device)
@@ -192,14 +191,14 @@ namespace DalvaTro
             string mac = exists ? string.Format("02:00:00:{0:X2}:{1:X2}:{2:X2}", (device.handle >> 8) & 0xFF, device.handle & 0xFF, partner ? 2 : 1) : "";
             return new DeviceInformation
             {
-                firmware_version = Field(exists ? device.firmwareVersion : "", INFO_FIELD_SIZE),
-                device_vid = Field(exists ? ((key >> 16) & 0xFFFF).ToString("X4") : "", INFO_FIELD_SIZE),
-                device_pid = Field(exists ? (key & 0xFFFF).ToString("X4") : "", INFO_FIELD_SIZE),
-                device_mid = Field(exists ? "0001" : "", INFO_FIELD_SIZE),
-                device_mac = Field(mac, INFO_FIELD_SIZE),
-                device_name = Field(exists ? device.deviceName : "", INFO_FIELD_SIZE),
-                role = Field(exists ? (partner ? GardavexDeviceRole.PARTNER : GardavexDeviceRole.AGENT).ToString() : "", INFO_FIELD_SIZE),
-                device_uid = Field(mac.Replace(":", ""), INFO_FIELD_SIZE),
+                firmware_version = Field(exists ? device.firmwareVersion : "", INFORMATION_SIZE),
+                device_vid = Field(exists ? ((key >> 16) & 0xFFFF).ToString("X4") : "", INFORMATION_SIZE),
+                device_pid = Field(exists ? (key & 0xFFFF).ToString("X4") : "", INFORMATION_SIZE),
+                device_mid = Field(exists ? "0001" : "", INFORMATION_SIZE),
+                device_mac = Field(mac, INFORMATION_SIZE),
+                device_name = Field(exists ? device.deviceName : "", INFORMATION_SIZE),
+                role = Field(exists ? (partner ? GardavexDeviceRole.PARTNER : GardavexDeviceRole.AGENT).ToString() : "", INFORMATION_SIZE),
+                device_uid = Field(mac.Replace(":", ""), INFORMATION_SIZE),
                 channel = (int)(!exists ? AudioChannel.NONE_CHANNEL : partner ? AudioChannel.STEREO_RIGHT : AudioChannel.STEREO_LEFT),
                 connectable = exists ? 1 : 0,
                 preferred_protocol = (int)(!exists ? ConnectionProtocol.PROTOCOL_UNKNOWN
