@@ -1063,8 +1063,8 @@ namespace DalvaTro.View
         /// </summary>
         private void InitLogger2()
         {
-            gLogger.initFileLogger("./ThirdPartyLib/log4net.config", "Device1", true);
-            printlog2 = gLogger.log;
+            FileLogger2.Instance.initFileLogger("./ThirdPartyLib/log4net.config", "Device1", true);
+            printlog2 = FileLogger2.Instance.log;
         }
         /// <summary>
         /// Opens a second device with a fixed VID and PID over SPP. No result callback is set, so

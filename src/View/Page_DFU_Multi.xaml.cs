@@ -682,13 +682,14 @@ namespace DalvaTro.View
         {
             btnProgramCommit.IsEnabled = false;
 
-            if (LibControl.GetDeviceHandleEx(new LibControl.InitParam(-1, -1, -1, -1, null, null) { vid = 0x0E8D, pid = 0x0808 }) >= 0)
+            int dev_hdl = LibControl.GetDeviceHandleEx(new LibControl.InitParam(-1, -1, -1, -1, null, null) { vid = 0x0E8D, pid = 0x0808 });
+            if (dev_hdl >= 0)
             {
 
-                LibControl.SetBatteryLevelEx(128, 20);
-                LibControl.SetDfuAgentFilepathEx(128, "D:\\Test_Bin\\1565\\1210\\earbuds_fota_bin_1210.bin");
-                LibControl.SetDfuPartnerFilepathEx(128, "D:\\Test_Bin\\1565\\1210\\earbuds_fota_bin_1210.bin");
-                LibControl.StartDataTransferEx(128);
+                LibControl.SetBatteryLevelEx(dev_hdl, 20);
+                LibControl.SetDfuAgentFilepathEx(dev_hdl, "D:\\Test_Bin\\1565\\1210\\earbuds_fota_bin_1210.bin");
+                LibControl.SetDfuPartnerFilepathEx(dev_hdl, "D:\\Test_Bin\\1565\\1210\\earbuds_fota_bin_1210.bin");
+                LibControl.StartDataTransferEx(dev_hdl);
             }
             btnProgramLM.IsEnabled = false;
         }
