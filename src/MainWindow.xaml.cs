@@ -65,10 +65,10 @@ namespace DalvaTro
             {
                 Console.WriteLine(filePath);
                 gLogger.log(2, "cant open file!");
-                closeWindow();
+                CloseWindowSafe(this);
                 return;
             }
-            StreamReader sr = File.OpenText(filePath);
+            using StreamReader sr = File.OpenText(filePath);
             string line;
             short pid=0;
             short vid=0;
@@ -76,10 +76,10 @@ namespace DalvaTro
             String dongle_type = "";
             while ((line = sr.ReadLine()) != null)
             { 
-            // The checks run in this order, so a line containing "pid" is never tested for "vid",
+            // The checks run in this order, so a line containing "pid:" is never tested for "vid:",
             // "path" or "type". If a key appears more than once, the later line overwrites the
             // earlier value.
-            if (line.Contains("pid"))
+            if (line.Contains("pid:"))
                 {
                     // int.Parse reads the text after "pid:" as hex, and the cast keeps only the
                     // low 16 bits. For example "pid:8A01" parses to 35329 and is stored as -30207,
@@ -87,7 +87,7 @@ namespace DalvaTro
                     pid = (short)int.Parse(Regex.Split(line, "pid:")[1], System.Globalization.NumberStyles.HexNumber);
                     Console.WriteLine(Regex.Split(line, "pid:")[1]);
                 }
-                else if (line.Contains("vid"))
+                else if (line.Contains("vid:"))
                 {
                     vid = (short)int.Parse(Regex.Split(line, "vid:")[1], System.Globalization.NumberStyles.HexNumber);
                     Console.WriteLine(Regex.Split(line, "vid:")[1]);
@@ -464,6 +464,7 @@ namespace DalvaTro
         /// The field layout must match the native OSVERSIONINFOEXW structure field for field,
         /// because RtlGetVersion writes into it directly.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct OSVERSIONINFOEX
         {
             internal int OSVersionInfoSize;
@@ -473,8 +474,8 @@ namespace DalvaTro
             internal int PlatformId;
 
             /// <summary>
-            /// This is marshalled as an inline array of 128 wide characters, which matches
-            /// CharSet.Unicode on the import.
+            /// This is marshalled as an inline array of 128 wide characters, as the struct's
+            /// CharSet.Unicode makes it.
             /// </summary>
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             internal string CSDVersion;

@@ -132,6 +132,12 @@ namespace DalvaTro.View
             root.init_param.target_dev_type = (byte)DeviceType.Gardavex;
             root.init_param.log_cb = printlog;
             root.init_param.result_cb = render;
+            // Results left from an old connection are dropped before the open, so its own results
+            // are kept.
+            lock (mLock)
+            {
+                msgQueue.Clear();
+            }
             // Step 4. open device
             if (LibControl.InitializeGardavexSDKEx(root.init_param) == -1)
             {
@@ -269,8 +275,8 @@ namespace DalvaTro.View
                 gLogger.log(2, "tag = " + TAG + ", Stop DFU fail close");
                 check_count = 0;
                 disableCloseTimer();
-                // show messagebox notify user
-                closeCloseProcessWindow(true);
+                // show messagebox notify user, on the dispatcher as the close steps below
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => closeCloseProcessWindow(true)));
             }
 
             // The cancel flag is set elsewhere once the running update has stopped. It is reset
@@ -279,6 +285,7 @@ namespace DalvaTro.View
             {
                 gLogger.log(2, "tag = " + TAG + ", Stop DFU pass close");
                 root.setDfuCancelFlag(false);
+                check_count = 0;
                 // The close steps touch controls and windows, so they are marshalled to the
                 // dispatcher. disableCloseTimer runs first so no further tick repeats the close.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -386,13 +393,12 @@ namespace DalvaTro.View
             public byte[] data3_raw;
         }
         /// <summary>
-        /// Any previous worker is stopped and stale results are dropped, so a new connection never
-        /// handles results left over from an old one.
+        /// Any previous worker is stopped. Stale results were dropped before the open, so a new
+        /// connection never handles results left over from an old one.
         /// </summary>
         private void startMsgThread()
         {
             stopMsgThread();
-            msgQueue.Clear();
             gLogger.log(2, "tag = " + TAG + ", step = startMsgThread");
 
             // Set before the thread starts, because updateMsg exits straight away while isRunning

@@ -192,7 +192,8 @@ namespace DalvaTro.View
             //for win7 swift device path issues
             String key_CC = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
             local_handle = root.device_map[key_CC].handle;
-            this.handle = local_handle;
+            //multiport : the selected device keeps its handle
+            this.handle = (LibControl.GetConnectiontMode(local_handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED && root.selectConnDevice != null) ? root.selectConnDevice.device_handle_id : local_handle;
 
             // Every file open forces the target back to the agent and single mode, whichever radio
             // button is checked.

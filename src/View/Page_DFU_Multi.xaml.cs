@@ -578,7 +578,8 @@ namespace DalvaTro.View
             if (dev_hdl >= 0)
             {
                 LibControl.SetBatteryLevelEx(dev_hdl, 20);
-                LibControl.SetDfuAgentFilepathEx(dev_hdl, "D:\\Test_Bin\\1565\\1116\\headset_fota_bin.bin");
+                LibControl.SetDfuAgentFilepathEx(dev_hdl, txtFilename.Text);
+                LibControl.SetDfuPartnerFilepathEx(dev_hdl, txtPartnerFilename.Text);
                 LibControl.StartDataTransferEx(dev_hdl);
             }
 
@@ -616,7 +617,7 @@ namespace DalvaTro.View
             LibControl.StopDataTransfer();
 
             btnOpenFile.IsEnabled = true;
-            btnOpenPartnerFile.IsEnabled = true;
+            btnOpenPartnerFile.IsEnabled = !isSingle;
             btnStartDFU.IsEnabled = false;
             btnCommit.IsEnabled = false;
         }

@@ -316,11 +316,6 @@ namespace DalvaTro.View
 
         private void StartDfu_Click(object sender, RoutedEventArgs e)
         {
-            // The page header and running flag are set before validation, so an early return
-            // leaves them set.
-            root.setPagesStatusByHeader("DFU STRESS TEST", false);
-            root.setDfuRunningFlag(true);
-
             if (RadioSingle.IsChecked == false && RadioRemoteHeadset.IsChecked == false && RadioDual.IsChecked == false &&
                 RadioTWS.IsChecked == false && RadioLEA_TWS.IsChecked == false && RadioRemoteDual.IsChecked == false &&
                 RadioBtHid.IsChecked == false)
@@ -329,16 +324,16 @@ namespace DalvaTro.View
                 return;
             }
 
-            if (!mIsConnected)
+            // The map is filled only when the SDK reports that the device was opened, keyed by VID
+            // and PID as eight hex digits. Until that report has arrived, the device is not
+            // connected yet.
+            string key = init_param.vid.ToString("X4") + init_param.pid.ToString("X4");
+            if (!mIsConnected || !device_map.ContainsKey(key))
             {
                 MessageBox.Show("Please connect a device.");
                 return;
             }
 
-            string key = init_param.vid.ToString("X4") + init_param.pid.ToString("X4");
-            // The map is filled only when the SDK reports that the device was opened, keyed by VID
-            // and PID as eight hex digits. If that report has not arrived, this lookup throws
-            // KeyNotFoundException.
             local_handle = device_map[key].handle; handle = local_handle;
             // In LE multi-connection mode the DFU targets the selected connected device's handle
             // when there is one. Otherwise it stays on the local dongle or headset handle.
@@ -349,14 +344,14 @@ namespace DalvaTro.View
             }
 
             // The target set here matches the one chosen in RadioSingleRemote_Checked and is saved
-            // in target_device so restartDFU can apply it again. BT HID has no branch here and
-            // keeps the target set when its radio was checked.
+            // in target_device so restartDFU can apply it again.
             if ((bool)RadioSingle.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT); target_device = (byte)DUAL_TONE_RADIO_MODE.BT; }
             else if ((bool)RadioRemoteHeadset.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT_TO_PARTNER); target_device = (byte)DUAL_TONE_RADIO_MODE.BT_TO_PARTNER; }
             else if ((bool)RadioDual.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT); target_device = (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT; }
             else if ((bool)RadioTWS.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT_PARTNER); target_device = (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT_PARTNER; }
             else if ((bool)RadioLEA_TWS.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT_PARTNER); target_device = (byte)DUAL_TONE_RADIO_MODE.BT_TO_AGENT_PARTNER; }
             else if ((bool)RadioRemoteDual.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.BT_TO_SP); target_device = (byte)DUAL_TONE_RADIO_MODE.BT_TO_SP; }
+            else if ((bool)RadioBtHid.IsChecked) { SetTargetDeviceEx(handle, (byte)DUAL_TONE_RADIO_MODE.EDR_DONGLE); target_device = (byte)DUAL_TONE_RADIO_MODE.EDR_DONGLE; }
 
             if (filename == string.Empty)
             {
@@ -366,7 +361,7 @@ namespace DalvaTro.View
 
             if (RadioDual.IsChecked == true || RadioTWS.IsChecked == true || RadioLEA_TWS.IsChecked == true)
             {
-                if (partnerFilename == string.Empty)
+                if (txtPartnerFilename.Text == string.Empty)
                 {
                     MessageBox.Show("Please select a bin file for partner.");
                     return;
@@ -380,9 +375,21 @@ namespace DalvaTro.View
             }
             else
             {
-                // Convert.ToInt32 throws FormatException on text that is not a number.
-                mTestCount = Convert.ToInt32(txtTestCount.Text);
+                try
+                {
+                    mTestCount = Convert.ToInt32(txtTestCount.Text);
+                }
+                catch
+                {
+                    MessageBox.Show("Please check test count is a number.");
+                    return;
+                }
             }
+
+            // The page header and running flag are set once the checks have passed, so an early
+            // return leaves them as they were.
+            root.setPagesStatusByHeader("DFU STRESS TEST", false);
+            root.setDfuRunningFlag(true);
 
             SetBatteryLevelEx(handle, (byte)20);
             SetDfuAgentFilepathEx(handle, txtFilename.Text);
@@ -495,11 +502,10 @@ namespace DalvaTro.View
                             ClearResourceEx(handle);
                             updateUI(true);
                             root.setPagesStatusByHeader("DFU STRESS TEST", true);
+                            // The DFU-running flag is cleared only after the last cycle.
+                            root.setDfuRunningFlag(false);
                             MessageBox.Show("Stress Test Pass: Test Count = " + mCount);
                         }
-                        // The DFU-running flag is cleared after every success, including between
-                        // cycles, while the next cycle is already running.
-                        root.setDfuRunningFlag(false);
                         closeReconnectWindow(false);
                         break;
                     }
@@ -615,8 +621,7 @@ namespace DalvaTro.View
         }
 
         /// <summary>
-        /// Only some radios are locked during a run. TWS, LEA TWS, Remote Dual and BT HID stay
-        /// enabled.
+        /// Every DFU-type radio is locked during a run.
         /// </summary>
         private void updateUI(bool isEnable)
         {
@@ -627,6 +632,10 @@ namespace DalvaTro.View
             RadioRemoteHeadset.IsEnabled = isEnable;
             RadioSingle.IsEnabled = isEnable;
             RadioDual.IsEnabled = isEnable;
+            RadioTWS.IsEnabled = isEnable;
+            RadioLEA_TWS.IsEnabled = isEnable;
+            RadioRemoteDual.IsEnabled = isEnable;
+            RadioBtHid.IsEnabled = isEnable;
         }
 
         /// <summary>
