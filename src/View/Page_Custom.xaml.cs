@@ -138,8 +138,16 @@ namespace DalvaTro.View
             LibControl.NvSettings nv_settings = new LibControl.NvSettings();
             
             // The ID is parsed as hex, so "F0A" becomes 0x0F0A. Empty text, non-hex text or values
-            // above FFFF throw.
-            nv_settings.nv_id = Convert.ToUInt16(tbUserDefinedNvIdRead.Text, 16);
+            // above FFFF throw; the message area reports it and nothing is sent.
+            try
+            {
+                nv_settings.nv_id = Convert.ToUInt16(tbUserDefinedNvIdRead.Text, 16);
+            }
+            catch (Exception ex)
+            {
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: invalid input: " + ex.Message);
+                return;
+            }
             nv_settings.target = device_target;
             LibControl.CustomReadNvEx(handle, nv_settings);
         }
@@ -148,14 +156,22 @@ namespace DalvaTro.View
         {
             LibControl.NvSettings nv_settings = new LibControl.NvSettings();
 
-            nv_settings.nv_id = Convert.ToUInt16(tbUserDefinedNvIdWrite.Text, 16);
-            nv_settings.target = device_target;
-            byte[] data = StringToByteArray(tbUserDefinedNvData.Text);
-            nv_settings.nv_length = (UInt16)data.Length;
-            // The buffer is always 512 bytes and only the first nv_length bytes are meaningful.
-            // Data longer than 512 bytes makes Array.Copy throw before anything is sent.
-            nv_settings.data = new byte[512];
-            Array.Copy(data, 0, nv_settings.data, 0, nv_settings.nv_length);
+            try
+            {
+                nv_settings.nv_id = Convert.ToUInt16(tbUserDefinedNvIdWrite.Text, 16);
+                nv_settings.target = device_target;
+                byte[] data = StringToByteArray(tbUserDefinedNvData.Text);
+                nv_settings.nv_length = (UInt16)data.Length;
+                // The buffer is always 512 bytes and only the first nv_length bytes are meaningful.
+                // Data longer than 512 bytes makes Array.Copy throw before anything is sent.
+                nv_settings.data = new byte[512];
+                Array.Copy(data, 0, nv_settings.data, 0, nv_settings.nv_length);
+            }
+            catch (Exception ex)
+            {
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: invalid input: " + ex.Message);
+                return;
+            }
             LibControl.CustomWriteNvEx(handle, nv_settings);
         }
 
@@ -164,14 +180,22 @@ namespace DalvaTro.View
             LibControl.CmdSettings cmd_settings = new LibControl.CmdSettings();
 
             cmd_settings.target = device_target;
-            byte[] cmd = StringToByteArray(tbUserDefinedCmdData.Text);
-            cmd_settings.cmd_length = (UInt16)cmd.Length;
-            // The response type is one hex byte, so values above FF throw.
-            cmd_settings.resp_type = Convert.ToByte(tbUserDefinedRespType.Text, 16);
-            // Same 512-byte limit as the write path. cmd_length tells the receiver how much of
-            // this buffer to use.
-            cmd_settings.cmd = new byte[512];
-            Array.Copy(cmd, 0, cmd_settings.cmd, 0, cmd_settings.cmd_length);
+            try
+            {
+                byte[] cmd = StringToByteArray(tbUserDefinedCmdData.Text);
+                cmd_settings.cmd_length = (UInt16)cmd.Length;
+                // The response type is one hex byte, so values above FF throw.
+                cmd_settings.resp_type = Convert.ToByte(tbUserDefinedRespType.Text, 16);
+                // Same 512-byte limit as the write path. cmd_length tells the receiver how much of
+                // this buffer to use.
+                cmd_settings.cmd = new byte[512];
+                Array.Copy(cmd, 0, cmd_settings.cmd, 0, cmd_settings.cmd_length);
+            }
+            catch (Exception ex)
+            {
+                MessageAreaManager.Inst.SendMessage(1, "FAIL: invalid input: " + ex.Message);
+                return;
+            }
             LibControl.SendCustomCommandEx(handle, cmd_settings);
         }
 

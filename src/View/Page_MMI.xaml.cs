@@ -991,6 +991,8 @@ namespace DalvaTro.View
                 // example, 12.6 is shown as 12.6 while the slider sits at 13.
                 sliderAncGain.Value = (int)Math.Round(anc_gain);
                 sliderPassThruGain.Value = (int)Math.Round(passthru_gain);
+                _ancGain = (int)Math.Round(anc_gain);
+                _passthruGain = (int)Math.Round(passthru_gain);
 
                 AncGainString = "Realtime ANC Gain: " + anc_gain.ToString();
                 PassThruGainString = "Realtime Pass Through Gain: " + passthru_gain.ToString();
@@ -1152,6 +1154,7 @@ namespace DalvaTro.View
 
                 SidetoneLevelString = "Sidetone Level: " + level.ToString();
                 sliderSidetoneLevel.Value = level;
+                _sidetoneLevel = level;
 
                 _isUpdateSidetone = false;
             }));
@@ -1532,8 +1535,8 @@ namespace DalvaTro.View
 
         /// <summary>
         /// LostMouseCapture fires when a slider drag or click ends, so the device receives one
-        /// write per release rather than one per tick. A value equal to the last one sent is
-        /// skipped.
+        /// write per release rather than one per tick. A value equal to the last one read or sent
+        /// is skipped.
         /// </summary>
         private void sliderAncGain_LostMouseCapture(object sender, MouseEventArgs e)
         {

@@ -690,10 +690,13 @@ namespace DalvaTro.View
             {
                 int eqCount = (int)info.extra1;
                 // A zero count returns before anything is cleared, so the previous dictionary,
-                // counts and combo list stay as they were. The buttons are not re-enabled on this
-                // path.
+                // counts and combo list stay as they were. The buttons are re-enabled as on the
+                // other replies.
                 if (eqCount == 0)
+                {
+                    setUiBtnEnableStatus(true);
                     return;
+                }
 
                 List<String> newEqIndexList = new List<string>();
 
@@ -918,6 +921,10 @@ namespace DalvaTro.View
         {
             gLogger.log(2, "tag = " + TAG + ", step = btnSetIndex_Click");
 
+            // With no running EQ the combo has no selection, so there is no index to set.
+            if (cbEqIndex.SelectedItem == null)
+                return;
+
             setUiBtnEnableStatus(false);
 
             LibControl.EqPayload payload = new LibControl.EqPayload();
@@ -926,7 +933,6 @@ namespace DalvaTro.View
             // passes 1.
             payload.index = -1;
             payload.bandCount = 0;
-            // This throws if nothing is selected in the combo.
             LibControl.SetEQSettingEx(handle, int.Parse(cbEqIndex.SelectedItem.ToString()), payload, 0);
         }
 
@@ -934,17 +940,32 @@ namespace DalvaTro.View
         {
             gLogger.log(2, "tag = " + TAG + ", step = btnRealtimeUpdate_Click");
 
+            if (cbEqIndex.SelectedItem == null)
+                return;
+
             setUiBtnEnableStatus(false); // disable all set/get/data transfer btns
 
             int catId = int.Parse(cbEqIndex.SelectedItem.ToString());
-            int eqIndex = cbEqIndex.SelectedIndex + 1;
+            int eqIndex = getEqIndexByCategoryId(catId);
+            if (eqIndex == -1)
+                eqIndex = mEqIndexSettingsDic.Count + 1;
             // The band count is read from the combo's Text, not from BandCount. An empty Text
             // makes int.Parse throw.
             int bandCount = int.Parse(cbBandCount.Text.ToString());
 
             // generate band params
             DalvaTro.Model.GardavexEQPayload tmpEqPayload = new DalvaTro.Model.GardavexEQPayload();
-            List<DalvaTro.Model.GardavexEQPayload.EQIDParam> iirParams = genEqParam();
+            List<DalvaTro.Model.GardavexEQPayload.EQIDParam> iirParams;
+            try
+            {
+                iirParams = genEqParam();
+            }
+            catch (Exception ex)
+            {
+                DalvaTro.Utility.MessageAreaManager.Inst.SendMessage(1, "FAIL: invalid input: " + ex.Message);
+                setUiBtnEnableStatus(true);
+                return;
+            }
             tmpEqPayload.setBandCount(bandCount);
             tmpEqPayload.setIirParams(iirParams);
             tmpEqPayload.setIndex(eqIndex);
@@ -977,7 +998,7 @@ namespace DalvaTro.View
         /// <summary>
         /// This always returns ten entries, whatever the band count. Bands past the count are sent
         /// with zero frequency, gain and Q. All ten text boxes are still parsed, including disabled
-        /// ones, so any unparsable text throws.
+        /// ones, so any unparsable text throws; the callers report it and send nothing.
         /// </summary>
         private List<DalvaTro.Model.GardavexEQPayload.EQIDParam> genEqParam()
         {
@@ -1020,18 +1041,33 @@ namespace DalvaTro.View
         {
             gLogger.log(2, "tag = " + TAG + ", step = btnSaveData_Click");
 
+            if (cbEqIndex.SelectedItem == null)
+                return;
+
             setUiBtnEnableStatus(false);
 
             int catId = int.Parse(cbEqIndex.SelectedItem.ToString());
-            // The dictionary key is the combo position plus one, so it matches an entry only while
-            // EqIndexList keeps the order built in PeqInfoUpdateUI. The four fixed entries moved
-            // to the end break that order for any earlier device entry.
-            int eqIndex = cbEqIndex.SelectedIndex + 1; // remend: index 0 is for X, X, S
+            // The dictionary key is the category's place in the device's list plus one, not its
+            // combo position, since the four fixed entries are moved to the end of the combo. A
+            // category the device did not list takes the next key, as in RunningPeqUpdateUI.
+            int eqIndex = getEqIndexByCategoryId(catId);
+            if (eqIndex == -1)
+                eqIndex = mEqIndexSettingsDic.Count + 1;
             int bandCount = int.Parse(cbBandCount.Text.ToString());
 
             // generate band params
             DalvaTro.Model.GardavexEQPayload tmpEqPayload = new DalvaTro.Model.GardavexEQPayload();
-            List<DalvaTro.Model.GardavexEQPayload.EQIDParam> iirParams = genEqParam();
+            List<DalvaTro.Model.GardavexEQPayload.EQIDParam> iirParams;
+            try
+            {
+                iirParams = genEqParam();
+            }
+            catch (Exception ex)
+            {
+                DalvaTro.Utility.MessageAreaManager.Inst.SendMessage(1, "FAIL: invalid input: " + ex.Message);
+                setUiBtnEnableStatus(true);
+                return;
+            }
             tmpEqPayload.setBandCount(bandCount);
             tmpEqPayload.setIirParams(iirParams);
             tmpEqPayload.setIndex(eqIndex);

@@ -17,8 +17,8 @@ namespace DalvaTro.View
         public static Page_GameChatTuring gameChatPage;
         private String TAG = "GAME_CHAT_UI";
         /// <summary>
-        /// Last value sent for the mix ratio (0 to 20) and the mic volume (0 to 100); they hold
-        /// duplicate sets back when a slider is released at an unchanged value.
+        /// Last value sent or reported for the mix ratio (0 to 20) and the mic volume (0 to 100);
+        /// they hold duplicate sets back when a slider is released at an unchanged value.
         /// </summary>
         private int _ratio = 0;
         private int _volume = 0;
@@ -141,9 +141,10 @@ namespace DalvaTro.View
         #region Update Game Chat Ratio and Volume
         public void GameChatRatioUpdateUI(Page_Connection.MsgInfo info)
         {
-            // Setting the slider from a reply does not update _ratio, so releasing the slider at
-            // the reported value still sends it once.
+            // Setting the slider from a reply also updates _ratio, so releasing the slider at
+            // the reported value sends nothing.
             sliderRatio.Value = (int)info.extra1;
+            _ratio = (int)info.extra1;
             RatioString = "Game Chat Mix Ratio: " + info.extra1.ToString() + " (0~20)";
 
             MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
@@ -152,6 +153,7 @@ namespace DalvaTro.View
         public void GameChatVolumeUpdateUI(Page_Connection.MsgInfo info)
         {
             sliderGameMicVol.Value= (int)info.extra1;
+            _volume = (int)info.extra1;
             GameMicVolString = "Game Mic Volume: " + info.extra1.ToString() + " (0~100)";
    
             MessageAreaManager.Inst.SendMessage(1, "SUCCESS: " + info.msgID.ToString());
@@ -165,8 +167,8 @@ namespace DalvaTro.View
             // example 7.6 rounds to 8. Snap-to-tick normally keeps it whole already.
             int ratio = (int)Math.Round(decimal.Parse(sliderRatio.Value.ToString()));
 
-            // Sends only when the mouse is released and the value differs from the last one sent,
-            // so dragging does not flood the device.
+            // Sends only when the mouse is released and the value differs from the last one sent
+            // or reported, so dragging does not flood the device.
             if (_ratio == ratio)
             {
                 return;
