@@ -210,8 +210,9 @@ namespace DalvaTro
             return new RoutedEventHandler((object sender, RoutedEventArgs e) =>
             {
                 // Selected is a routed event that bubbles up through parent items, so only the
-                // item that raised it switches the page.
-                if (e.OriginalSource != tree_view_item) return;
+                // item that raised it switches the page; the sync in SetRightPage raises it for
+                // the page already shown.
+                if (e.OriginalSource != tree_view_item || (mPageInstanceDic.ContainsKey(page_class_name) && LayoutRight.Content == mPageInstanceDic[page_class_name])) return;
 
                 try
                 {
@@ -248,7 +249,7 @@ namespace DalvaTro
             int count = this.tvPageTree.Items.Count;
             for (int i = 0; i < count; i++)
             {
-                if (page_class_name.ToLower().Equals((this.tvPageTree.Items[i] as TreeViewItem).Header.ToString().ToLower()))
+                if (page_class_name.ToLower().Equals(mPageDic[(this.tvPageTree.Items[i] as TreeViewItem).Header.ToString()].ToLower()))
                 {
                     (this.tvPageTree.Items[i] as TreeViewItem).IsSelected = true;
                     break;
