@@ -72,7 +72,7 @@ namespace DalvaTro
             string line;
             short pid=0;
             short vid=0;
-            String file_path = "";
+            String dfu_file_path = "";
             String dongle_type = "";
             while ((line = sr.ReadLine()) != null)
             { 
@@ -94,7 +94,7 @@ namespace DalvaTro
                 }
                 else if (line.Contains("path"))
                 {
-                    file_path = Regex.Split(line, "path:")[1];
+                    dfu_file_path = Regex.Split(line, "path:")[1];
                     Console.WriteLine(Regex.Split(line, "path:")[1]);
                 }
                 else if (line.Contains("type"))
@@ -108,7 +108,7 @@ namespace DalvaTro
             connPage = Page_Connection.connPage;
             Page_Connection.connPage.vid = vid;
             Page_Connection.connPage.pid = pid;
-            Page_Connection.connPage.path = file_path;
+            Page_Connection.connPage.path = dfu_file_path;
             Page_Connection.connPage.type = dongle_type;
             // The click handler is called directly, with the real button as sender, so the
             // connection starts without any user input.
@@ -396,7 +396,7 @@ namespace DalvaTro
         {
             // With /f and /im, taskkill forcibly ends every process with this image name,
             // including the current one.
-            String exeName = "/f /im \"DalvaTro.exe\"";
+            String taskkillArgs = "/f /im \"DalvaTro.exe\"";
             Process myProcess = new Process
             {
                 StartInfo =
@@ -404,10 +404,10 @@ namespace DalvaTro
                         UseShellExecute = false,
                         CreateNoWindow = true,
                         FileName = "taskkill",
-                        Arguments = exeName,
+                        Arguments = taskkillArgs,
                     }
             };
-            MessageAreaManager.Inst.SendMessage(1, exeName);
+            MessageAreaManager.Inst.SendMessage(1, taskkillArgs);
             
             // Redirecting the streams requires UseShellExecute to be false, which is set above.
             myProcess.StartInfo.RedirectStandardError = true;

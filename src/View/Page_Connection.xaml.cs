@@ -227,10 +227,10 @@ namespace DalvaTro.View
             btnDisconnect.IsEnabled = mIsConnected;
         }
 
-        private void setButtonStatus(Boolean enalbe)
+        private void setButtonStatus(Boolean enable)
         {
-            btnConnect.IsEnabled = enalbe;
-            btnDisconnect.IsEnabled = enalbe;
+            btnConnect.IsEnabled = enable;
+            btnDisconnect.IsEnabled = enable;
         }
 
 		//------------------------
@@ -512,7 +512,7 @@ namespace DalvaTro.View
                                         // extra1 arrives as a double, so it is cast to int first
                                         // and then to the enum.
                                         locD.product_category = (GardavexProductCategory)(int)info.extra1;
-                                        root.device_map.Add((key), locD);
+                                        root.device_map.Add(key, locD);
 
                                         // mIsConnected can have gone false between opening and
                                         // this result, for example after Disconnect. In that case

@@ -232,10 +232,10 @@ namespace DalvaTro.View
             updateButtonStatusByConnectionStatus();
         }
 
-        private void setButtonStatus(bool enalbe)
+        private void setButtonStatus(bool enable)
         {
-            btnConnect.IsEnabled = enalbe;
-            btnDisconnect.IsEnabled = enalbe;
+            btnConnect.IsEnabled = enable;
+            btnDisconnect.IsEnabled = enable;
         }
 
         private void updateButtonStatusByConnectionStatus()

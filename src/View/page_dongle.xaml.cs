@@ -173,8 +173,8 @@ namespace DalvaTro.View
 
         /// <summary>
         /// Only modes 0 (None), 1 (CIS) and 2 (BIS) are accepted; any other value leaves the radios
-        /// and the initialized flag unchanged. The failure text is still sent with the SUCCESS
-        /// message type.
+        /// and the initialized flag unchanged, and a FAIL text is sent instead. Both texts go to
+        /// device number 1 of the message area; that number is not a message type.
         /// </summary>
         public void LeADSModeUpdateUi(Page_Connection.MsgInfo info)
         {

@@ -485,7 +485,7 @@ namespace DalvaTro.View
                 connParam.le_address = new byte[6];
                 // Here extra3 holds [0] address type and [1..6] address, which differs from the
                 // scan-result layout.
-                connParam.type = (byte)(info.extra3[0]);
+                connParam.type = info.extra3[0];
                 Array.Copy(info.extra3, 1, connParam.le_address, 0, 6);
                 LibControl.RemoteDeviceStatus status = new LibControl.RemoteDeviceStatus();
                 LibControl.GetRemoteDeviceStatus(local_handle, connParam, out status);
