@@ -64,8 +64,8 @@ namespace DalvaTro.View
             {
                 case SituationType.CONNECTED:
                     //for win7 swift device path issues
-                    String key_CC = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-                    local_handle = root.device_map[key_CC].handle;
+                    String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+                    local_handle = root.device_map[key].handle;
                     this.handle = local_handle;
 
                     //multiport : multiple handle
@@ -105,8 +105,8 @@ namespace DalvaTro.View
             gLogger.log(Constants.INFO, "tag = " + TAG + ", step = Change DFU page");
 
             //for win7 swift device path issues
-            String key_CC = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-            local_handle = root.device_map[key_CC].handle;
+            String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+            local_handle = root.device_map[key].handle;
             this.handle = local_handle;
 
             //multiport : multiple handle
@@ -190,8 +190,8 @@ namespace DalvaTro.View
             txtBinIcNameP.Text = "";
 
             //for win7 swift device path issues
-            String key_CC = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-            local_handle = root.device_map[key_CC].handle;
+            String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+            local_handle = root.device_map[key].handle;
             //multiport : the selected device keeps its handle
             this.handle = (LibControl.GetConnectiontMode(local_handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED && root.selectConnDevice != null) ? root.selectConnDevice.device_handle_id : local_handle;
 
@@ -395,16 +395,16 @@ namespace DalvaTro.View
 
                 // Defaults to UNKNOWN so an unparsable category in the partner image fails the
                 // pairing checks below.
-                GardavexProductCategory _deviceType = GardavexProductCategory.UNKNOWN;
+                GardavexProductCategory partnerCategory = GardavexProductCategory.UNKNOWN;
 
                 try
                 {
-                    _deviceType = (GardavexProductCategory)Enum.Parse(typeof(GardavexProductCategory), tmp_device, true);
+                    partnerCategory = (GardavexProductCategory)Enum.Parse(typeof(GardavexProductCategory), tmp_device, true);
                 }
                 catch (Exception ex)
                 {
                     gLogger.log(Constants.ERROR, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
-                    _deviceType = GardavexProductCategory.UNKNOWN;
+                    partnerCategory = GardavexProductCategory.UNKNOWN;
                 }
 
                 if (updateFileType == GardavexFotaPackageType.UNKNOWN)
@@ -420,8 +420,8 @@ namespace DalvaTro.View
                 // partner image must match one of the two listed pairs.
                 if (RadioDual.IsChecked == true)
                 {
-                    if ((deviceType == GardavexProductCategory.AB1568_dual_chip && _deviceType == GardavexProductCategory.AB1565_dual_chip) ||
-                        (deviceType == GardavexProductCategory.AB1585_dual_chip_ULL2_USB && _deviceType == GardavexProductCategory.AB1585_dual_chip_BT))
+                    if ((deviceType == GardavexProductCategory.AB1568_dual_chip && partnerCategory == GardavexProductCategory.AB1565_dual_chip) ||
+                        (deviceType == GardavexProductCategory.AB1585_dual_chip_ULL2_USB && partnerCategory == GardavexProductCategory.AB1585_dual_chip_BT))
                     {
                         //do nothing
                     }
@@ -434,7 +434,7 @@ namespace DalvaTro.View
                                 // This checks each partner category alone, so a mismatched pair
                                 // such as AB1568 with AB1585_dual_chip_BT returns without showing
                                 // any message.
-                                if (_deviceType != GardavexProductCategory.AB1565_dual_chip && _deviceType != GardavexProductCategory.AB1585_dual_chip_BT)
+                                if (partnerCategory != GardavexProductCategory.AB1565_dual_chip && partnerCategory != GardavexProductCategory.AB1585_dual_chip_BT)
                                 {
                                     System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
                                 }
@@ -463,7 +463,7 @@ namespace DalvaTro.View
                    deviceType == GardavexProductCategory.AB1565_ULL2_DONGLE ||     // 1565-ull2 dongle
                    deviceType == GardavexProductCategory.AB1568_ULL2_DONGLE ||     // 1568-ull2 dongle
                    deviceType == GardavexProductCategory.AB158x_ULL2_DONGLE)       // 158x-ull2 dongle
-                   && (_deviceType == GardavexProductCategory.AB1565_dual_chip || _deviceType == GardavexProductCategory.AB1585_dual_chip_BT))
+                   && (partnerCategory == GardavexProductCategory.AB1565_dual_chip || partnerCategory == GardavexProductCategory.AB1585_dual_chip_BT))
                     {
                         //do nothing
                     }
@@ -478,7 +478,7 @@ namespace DalvaTro.View
                             case GardavexProductCategory.AB1565_ULL2_DONGLE: // 1565-ull2 dongle
                             case GardavexProductCategory.AB1568_ULL2_DONGLE: // 1568-ull2 dongle
                             case GardavexProductCategory.AB158x_ULL2_DONGLE: // 158x-ull2 dongle
-                                if (_deviceType != GardavexProductCategory.AB1565_dual_chip && _deviceType != GardavexProductCategory.AB1585_dual_chip_BT)
+                                if (partnerCategory != GardavexProductCategory.AB1565_dual_chip && partnerCategory != GardavexProductCategory.AB1585_dual_chip_BT)
                                 {
                                     System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
                                 }
@@ -767,8 +767,8 @@ namespace DalvaTro.View
             txtBinProductTypeP.Text = "";
             txtBinIcNameP.Text = "";
 
-            String key_CC = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-            local_handle = root.device_map[key_CC].handle;
+            String key = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+            local_handle = root.device_map[key].handle;
             this.handle = local_handle;
 
             //multiport : multiple handle
@@ -953,14 +953,14 @@ namespace DalvaTro.View
 
         public void ProgressUpdateUI(Page_Connection.MsgInfo info)
         {
-            string key = Encoding.Default.GetString(info.extra3).Trim('\0');
-            txtProgress.Text = key;
+            string progress = Encoding.Default.GetString(info.extra3).Trim('\0');
+            txtProgress.Text = progress;
         }
 
         public void RebootUpdateUI(Page_Connection.MsgInfo info)
         {
-            string key = Encoding.Default.GetString(info.extra3).Trim('\0');
-            MessageAreaManager.Inst.SendMessage(1, "[DFU] " + key);
+            string message = Encoding.Default.GetString(info.extra3).Trim('\0');
+            MessageAreaManager.Inst.SendMessage(1, "[DFU] " + message);
 
             btnCommit.IsEnabled = true;   // Commit 按鈕設為可按
             btnStartDFU.IsEnabled = false;
@@ -974,8 +974,8 @@ namespace DalvaTro.View
 
         public void FailOrTimeoutUpdateUI(Page_Connection.MsgInfo info)
         {
-            string key = Encoding.Default.GetString(info.extra3).Trim('\0');
-            MessageAreaManager.Inst.SendMessage(1, "[DFU] StatusCode = " + info.statusCode + ", message= " + key);
+            string message = Encoding.Default.GetString(info.extra3).Trim('\0');
+            MessageAreaManager.Inst.SendMessage(1, "[DFU] StatusCode = " + info.statusCode + ", message= " + message);
 
             btnOpenFile.IsEnabled = true;
             if (!isSingle)

@@ -108,7 +108,7 @@ namespace DalvaTro.View
                     txtFilename.Text = "";
                     txtPartnerFilename.Text = "";
 
-                    gLogger.log(1, "tag = " + TAG + ", notify = CONNECTED");
+                    gLogger.log(Constants.INFO, "tag = " + TAG + ", notify = CONNECTED");
 
                     startMsgThread();
                     break;
@@ -120,12 +120,12 @@ namespace DalvaTro.View
 
         public void registerUiResultCallback()
         {
-            gLogger.log(1, "tag = " + TAG + ", step = Change DFU page");
+            gLogger.log(Constants.INFO, "tag = " + TAG + ", step = Change DFU page");
         }
 
         public void unregisterUiResultCallback()
         {
-            gLogger.log(1, "tag = " + TAG + ", step = Leave DFU page");
+            gLogger.log(Constants.INFO, "tag = " + TAG + ", step = Leave DFU page");
         }
 #endregion
 
@@ -174,9 +174,9 @@ namespace DalvaTro.View
 
                 // Field widths of 64, 64 and 28 bytes are passed as the decode limits. Each is cut
                 // at the first zero byte within that limit.
-                string out_product_type = byteArrToString(fwpkg_info.fw_name, 64);
-                string out_ic_name = byteArrToString(fwpkg_info.product_category, 64);
-                string out_version = byteArrToString(fwpkg_info.version, 28);
+                string out_product_type = byteArrToString(fwpkg_info.fw_name, Constants.FW_NAME_STRING_SIZE);
+                string out_ic_name = byteArrToString(fwpkg_info.product_category, Constants.MAX_INFORMATION_SIZE);
+                string out_version = byteArrToString(fwpkg_info.version, Constants.VERSION_SIZE);
                     
                 txtBinVersion.Text = out_version;
                 txtBinProductType.Text = out_product_type;
@@ -192,7 +192,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log(0, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
+                    gLogger.log(Constants.ERROR, "tag = " + TAG + ", step = OpenFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -241,13 +241,12 @@ namespace DalvaTro.View
                 //Radio headset
                 else if (RadioSingleHeadset.IsChecked == true)
                 {
-                    // Single Headset needs a HEADSET device and a package type equal to the enum's
-                    // zero value.
-                    if (local_device_id != GardavexProductCategory.HEADSET || local_pkgtype != 0)
+                    // Single Headset needs a HEADSET device and a HEADSET package.
+                    if (local_device_id != GardavexProductCategory.HEADSET || local_pkgtype != GardavexFotaPackageType.HEADSET)
                     {
                         if (local_device_id != GardavexProductCategory.HEADSET)
                             System.Windows.MessageBox.Show("Wrong Device, please check connected device.");
-                        else if (local_pkgtype != 0)
+                        else if (local_pkgtype != GardavexFotaPackageType.HEADSET)
                             System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
                         btnOpenFile.IsEnabled = true;
                         btnStartDFU.IsEnabled = false;
@@ -257,12 +256,11 @@ namespace DalvaTro.View
                 }
                 else if (RadioRemoteHeadset.IsChecked == true)
                 {
-                    // Remote Headset needs a dongle connected, with the package type equal to the
-                    // enum's zero value.
+                    // Remote Headset needs a dongle connected and a HEADSET package.
                     if (!((local_device_id == GardavexProductCategory.AB1565_ULL1_DONGLE ||
                            local_device_id == GardavexProductCategory.AB1565_DUAL_DONGLE ||
                            local_device_id == GardavexProductCategory.AB1565_LEA_DONGLE) &&
-                          local_pkgtype == 0))
+                          local_pkgtype == GardavexFotaPackageType.HEADSET))
                     {
                         if (local_device_id != GardavexProductCategory.AB1565_ULL1_DONGLE &&
                             local_device_id != GardavexProductCategory.AB1565_DUAL_DONGLE &&
@@ -270,7 +268,7 @@ namespace DalvaTro.View
                         {
                             System.Windows.MessageBox.Show("Wrong Device, please check connected device.");
                         }
-                        else if (local_pkgtype != 0)
+                        else if (local_pkgtype != GardavexFotaPackageType.HEADSET)
                         {
                             System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
                         }
@@ -324,12 +322,11 @@ namespace DalvaTro.View
                 }
                 else if (RadioTWS.IsChecked == true)
                 {
-                    // TWS requires the connected category to be the enum's zero value and an
-                    // EARBUDS package.
-                    if (local_device_id != 0 ||
+                    // TWS requires the AB1565 ULL1 dongle connected and an EARBUDS package.
+                    if (local_device_id != GardavexProductCategory.AB1565_ULL1_DONGLE ||
                         local_pkgtype != GardavexFotaPackageType.EARBUDS)
                     {
-                        if (local_device_id != 0)
+                        if (local_device_id != GardavexProductCategory.AB1565_ULL1_DONGLE)
                             System.Windows.MessageBox.Show("Wrong Device, please check connected device.");
                         else if (local_pkgtype != GardavexFotaPackageType.EARBUDS)
                             System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
@@ -405,9 +402,9 @@ namespace DalvaTro.View
 
                 GardavexProductCategory local_device_id = (GardavexProductCategory)LibControl.getProductCategory();
 
-                string out_product_type = byteArrToString(fwpkg_info.fw_name, 64);
-                string out_ic_name = byteArrToString(fwpkg_info.product_category, 64);
-                string out_version = byteArrToString(fwpkg_info.version, 28);
+                string out_product_type = byteArrToString(fwpkg_info.fw_name, Constants.FW_NAME_STRING_SIZE);
+                string out_ic_name = byteArrToString(fwpkg_info.product_category, Constants.MAX_INFORMATION_SIZE);
+                string out_version = byteArrToString(fwpkg_info.version, Constants.VERSION_SIZE);
 
                 txtBinVersionP.Text = out_version;
                 txtBinProductTypeP.Text = out_product_type;
@@ -420,7 +417,7 @@ namespace DalvaTro.View
                 }
                 catch (System.Exception ex)
                 {
-                    gLogger.log(0, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
+                    gLogger.log(Constants.ERROR, "tag = " + TAG + ", step = OpenPartnerFile_Click, " + ex.Message);
                     local_ic_id = GardavexProductCategory.UNKNOWN;
                 }
 
@@ -480,10 +477,10 @@ namespace DalvaTro.View
                 //TWS
                 else if (RadioTWS.IsChecked == true)
                 {
-                    if (local_device_id != 0 ||
+                    if (local_device_id != GardavexProductCategory.AB1565_ULL1_DONGLE ||
                     local_pkgtype != GardavexFotaPackageType.EARBUDS)
                     {
-                        if (local_device_id != 0)
+                        if (local_device_id != GardavexProductCategory.AB1565_ULL1_DONGLE)
                             System.Windows.MessageBox.Show("Wrong Device, please check connected device.");
                         else if (local_pkgtype != GardavexFotaPackageType.EARBUDS)
                             System.Windows.MessageBox.Show("Wrong bin file, please check selected bin file.");
@@ -545,7 +542,7 @@ namespace DalvaTro.View
 
             int handle = -1;
             handle = LibControl.InitializeGardavexSDKEx(para);
-            if (handle == (-1))
+            if (handle == -1)
             {
                 MessageAreaManager.Inst.SendMessage(1, "[Device0] Unable to open vid: 0x" + para.vid.ToString("X4") + ", pid: 0x" + para.pid.ToString("X4"));
                 return;
@@ -627,7 +624,7 @@ namespace DalvaTro.View
         /// </summary>
         public void CancelDfu()
         {
-            gLogger.log(1, "tag = " + TAG + ", step = CancelDfu");
+            gLogger.log(Constants.INFO, "tag = " + TAG + ", step = CancelDfu");
             LibControl.StopDataTransfer();
         }
 
@@ -654,7 +651,7 @@ namespace DalvaTro.View
             para.result_cb = render2;
             int handle = -1;
             handle = LibControl.InitializeGardavexSDKEx(para);
-            if (handle == (-1))
+            if (handle == -1)
             {
                 MessageAreaManager.Inst.SendMessage(1, "[Device1] Unable to open vid: 0x" + para.vid.ToString("X4") + ", pid: 0x" + para.pid.ToString("X4"));
                 return;
@@ -759,7 +756,7 @@ namespace DalvaTro.View
 
             if (RadioSingleDongle.IsChecked == true || RadioSingleHeadset.IsChecked == true)
             {
-                LibControl.setTargetDevice(0);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_AGENT);
 
                 btnOpenPartnerFile.IsEnabled = false;
                 txtPartnerFilename.IsEnabled = false;
@@ -770,7 +767,7 @@ namespace DalvaTro.View
             }
             else if (RadioRemoteHeadset.IsChecked == true)
             {
-                LibControl.setTargetDevice(1);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_PARTNER);
 
                 btnOpenPartnerFile.IsEnabled = false;
                 txtPartnerFilename.IsEnabled = false;
@@ -781,13 +778,13 @@ namespace DalvaTro.View
             }
             else if (RadioDual.IsChecked == true)
             {
-                LibControl.setTargetDevice(4);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_DUAL_CHIP);
 
                 isSingle = false;
             }
             else if (RadioTWS.IsChecked == true)
             {
-                LibControl.setTargetDevice(5);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_EARBUD_BOTH);
 
                 isSingle = false;
             }
@@ -795,13 +792,13 @@ namespace DalvaTro.View
             {
                 // TWS and LEA TWS use the same target device value. They differ only in the file
                 // checks.
-                LibControl.setTargetDevice(5);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_EARBUD_BOTH);
 
                 isSingle = false;
             }
             else if (RadioRemoteDual.IsChecked == true)
             {
-                LibControl.setTargetDevice(6);
+                LibControl.setTargetDevice((int)RfuTargetDevice.RFU_TARGET_MODE_REMOTE);
 
                 isSingle = false;
             }
@@ -818,7 +815,7 @@ namespace DalvaTro.View
 
             msgQueue.Clear();
             msgQueue2.Clear();
-            gLogger.log(1, "tag = " + TAG + ", step = startMsgThread");
+            gLogger.log(Constants.INFO, "tag = " + TAG + ", step = startMsgThread");
             isRunning = true;
             mMsgProcessThread = new Thread(updateMsg);
             mMsgProcessThread.Start();
@@ -843,7 +840,7 @@ namespace DalvaTro.View
                     {
                         if (mMsgProcessThread != null)
                         {
-                            gLogger.log(1, "tag = " + TAG + ", step = stopRxThread");
+                            gLogger.log(Constants.INFO, "tag = " + TAG + ", step = stopRxThread");
                             isRunning = false;
                             mMsgProcessThread.Abort();
                             mMsgProcessThread.Join(1000);
@@ -857,7 +854,7 @@ namespace DalvaTro.View
             }
             catch (Exception e)
             {
-                gLogger.log(0, "tag = " + TAG + ", " + e.StackTrace.ToString());
+                gLogger.log(Constants.ERROR, "tag = " + TAG + ", " + e.StackTrace);
             }
 
             mMsgProcessThread = null;
@@ -890,7 +887,7 @@ namespace DalvaTro.View
                                 MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                 btnCommit.IsEnabled = true;
                                 btnStartDFU.IsEnabled = false;
-                                gLogger.log(1, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                gLogger.log(Constants.INFO, "tag = " + TAG + ", status = STATUS_REBOOT");
                                 break;
                             }
                         case (int)StatusCode.STATUS_FAIL:
@@ -907,10 +904,11 @@ namespace DalvaTro.View
                                 btnCommit.IsEnabled = false;
 
                                 // In the modes that go through a remote link, a FAIL or DISCONNECT
-                                // with msgID 5002 or 0 is reported as a lost SPP link.
+                                // with the SPP connection error msgID or 0 is reported as a lost
+                                // SPP link.
                                 if (RadioRemoteHeadset.IsChecked == true || RadioTWS.IsChecked == true || RadioLEA_TWS.IsChecked == true || RadioRemoteDual.IsChecked == true)
                                 {
-                                    if (msg.msgID.Equals(5002) ||
+                                    if (msg.msgID.Equals((int)SPP_COMMAND_ID.NOTIFY_DFU_SPP_CONNECTION_ERROR) ||
                                         msg.msgID.Equals(0))
                                     {
                                         System.Windows.MessageBox.Show("SPP is disconnected, please reconnect device with dongle.");
@@ -959,9 +957,9 @@ namespace DalvaTro.View
                             }
                         case (int)StatusCode.STATUS_WARNING:
                             {
-                                // msgID 10003 or 10004 carries a firmware version string, which is
-                                // shown in the FW Version box.
-                                if (msg.msgID.Equals(10003) || msg.msgID.Equals(10004))
+                                // The FW version and FW info msgIDs carry a firmware version string,
+                                // which is shown in the FW Version box.
+                                if (msg.msgID.Equals((int)Sdk_actionFlag.GET_FW_VERSION) || msg.msgID.Equals((int)Sdk_actionFlag.GET_FW_INFO))
                                 {
                                     txtFwVersion.Text = msg.msg;
                                 }
@@ -1046,7 +1044,7 @@ namespace DalvaTro.View
                                     MessageAreaManager.Inst.SendMessage(1, "[DFU] " + msg.msg);
                                     btnProgramCommit.IsEnabled = true;
                                     btnStartDFU.IsEnabled = false;
-                                    gLogger.log(1, "tag = " + TAG + ", status = STATUS_REBOOT");
+                                    gLogger.log(Constants.INFO, "tag = " + TAG + ", status = STATUS_REBOOT");
                                     break;
                                 }
                             case (int)StatusCode.STATUS_FAIL:
@@ -1064,7 +1062,7 @@ namespace DalvaTro.View
 
                                     if (RadioRemoteHeadset.IsChecked == true || RadioTWS.IsChecked == true || RadioLEA_TWS.IsChecked == true || RadioRemoteDual.IsChecked == true)
                                     {
-                                        if (msg.msgID.Equals(5002) ||
+                                        if (msg.msgID.Equals((int)SPP_COMMAND_ID.NOTIFY_DFU_SPP_CONNECTION_ERROR) ||
                                             msg.msgID.Equals(0))
                                         {
                                             System.Windows.MessageBox.Show("SPP is disconnected, please reconnect device with dongle.");
@@ -1109,7 +1107,7 @@ namespace DalvaTro.View
                                 }
                             case (int)StatusCode.STATUS_WARNING:
                                 {
-                                    if (msg.msgID.Equals(10003) || msg.msgID.Equals(10004))
+                                    if (msg.msgID.Equals((int)Sdk_actionFlag.GET_FW_VERSION) || msg.msgID.Equals((int)Sdk_actionFlag.GET_FW_INFO))
                                     {
                                         txtFwVersion.Text = msg.msg;
                                     }

@@ -105,7 +105,7 @@ namespace DalvaTro
 
     public enum SPP_COMMAND_ID
     {
-        // The lost-link id that Page_DFU_Multi compares as the literal 5002.
+        // The lost-link id (5002) that the DFU pages check for.
         NOTIFY_DFU_SPP_CONNECTION_ERROR = MessageID.MMI_STATE,
     }
 
