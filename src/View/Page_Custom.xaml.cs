@@ -56,7 +56,7 @@ namespace DalvaTro.View
                         // device's handle.
                         // Without a selection, and on any other connection mode, they go to the
                         // local handle.
-                        if(LibControl.GetConnectiontMode(handle) == (byte)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
+                        if(LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
                         {
                             if(root.selectConnDevice == null)
                             {
@@ -86,7 +86,7 @@ namespace DalvaTro.View
             local_handle = mapping_item.handle;
             handle = local_handle;
 
-            if (LibControl.GetConnectiontMode(handle) == (byte)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
+            if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
                 if (root.selectConnDevice == null)
                 {
@@ -110,7 +110,7 @@ namespace DalvaTro.View
             // here and in uppercase in UpdateCustomRaceUI.
             for (int i = 0; i < info.extra1; i++)
             {
-                read_data += Convert.ToByte(info.data3_raw[i]).ToString("x2");
+                read_data += info.data3_raw[i].ToString("x2");
             }
             MessageAreaManager.Inst.SendMessage(1, "CUSTOM_READ_NV: "+ read_data);
         }
@@ -128,7 +128,7 @@ namespace DalvaTro.View
             string data = "";
             for (int i = 0; i < info.extra1; i++)
             {
-                data += Convert.ToByte(info.data3_raw[i]).ToString("X2");
+                data += info.data3_raw[i].ToString("X2");
             }
             MessageAreaManager.Inst.SendMessage(1, "CUSTOM_RACE RECEIVE: " + data);
         }

@@ -49,7 +49,7 @@ namespace DalvaTro.View
                 // This is cleared before the button states below, so that a later
                 // setUiBtnEnableStatus(true) keeps the transfer buttons off until a new
                 // initialize.
-                IsPeqInitialized = false;  // remend: disable set/get/data transfer btns
+                IsPeqInitialized = false;  // disable set/get/data transfer btns
 
                 // clear old device status
                 DeviceType = "";
@@ -739,11 +739,11 @@ namespace DalvaTro.View
                         }
 
                         if (initEqSettings.getStatus() == 1) // start
-                            mRunningEqIndex = i + 1;  // remand: assume, only 1 index is starting
+                            mRunningEqIndex = i + 1;  // assume, only 1 index is starting
                     }
                 }
 
-                // Add new eq index value to Combo Box, remand: set index 101~104 in last step due to X, X, S message will return before set settings message complete
+                // Add new eq index value to Combo Box, set index 101~104 in last step due to X, X, S message will return before set settings message complete
                 // ex: 101, 102, 103, 104
 
                 mRunningCatId = getCategoryIdByEqIndex(mRunningEqIndex);
@@ -808,7 +808,7 @@ namespace DalvaTro.View
                 applyEqParamToUi(mEqIndexSettingsDic[mRunningEqIndex].getEqPayload());
             }
 
-            IsPeqInitialized = true;   // remend: enable set/get/data transfer btns
+            IsPeqInitialized = true;   // enable set/get/data transfer btns
 
             DalvaTro.Utility.MessageAreaManager.Inst.SendMessage(1, "SUCCESS: INITIALIZED");
             setUiBtnEnableStatus(true);
@@ -823,7 +823,7 @@ namespace DalvaTro.View
                 // For message 3002, extra1 carries a dictionary index rather than a category id,
                 // so it is turned into a category id first. An unknown index gives -1 and takes
                 // the early return below.
-                if (info.msgID == 3002)
+                if (info.msgID == (int)Sdk_actionFlag.SET_PEQ_GLOBAL_GAIN)
                 {
                     catId = getCategoryIdByEqIndex((int)info.extra1);
                 }
@@ -853,7 +853,7 @@ namespace DalvaTro.View
                 {
                     // An unknown category is appended after the highest expected key, which
                     // assumes the keys are 1..Count with no gaps.
-                    newEqIndex = mEqIndexSettingsDic.Count + 1;  // remend: it should not enter this state, because all eq settings are gotten during initialization
+                    newEqIndex = mEqIndexSettingsDic.Count + 1;  // note: it should not enter this state, because all eq settings are gotten during initialization
                     mEqIndexSettingsDic[newEqIndex] = initEqSettings;
                 }
                 else
@@ -951,7 +951,7 @@ namespace DalvaTro.View
                 eqIndex = mEqIndexSettingsDic.Count + 1;
             // The band count is read from the combo's Text, not from BandCount. An empty Text
             // makes int.Parse throw.
-            int bandCount = int.Parse(cbBandCount.Text.ToString());
+            int bandCount = int.Parse(cbBandCount.Text);
 
             // generate band params
             DalvaTro.Model.GardavexEQPayload tmpEqPayload = new DalvaTro.Model.GardavexEQPayload();
@@ -1005,23 +1005,23 @@ namespace DalvaTro.View
             List<DalvaTro.Model.GardavexEQPayload.EQIDParam> iirParams = new List<DalvaTro.Model.GardavexEQPayload.EQIDParam>();
 
             int max_band_count = 10;
-            int newBandCount = int.Parse(cbBandCount.Text.ToString());
+            int bandCount = int.Parse(cbBandCount.Text);
             // generate band params
             for (int i = 0; i < max_band_count; i++)
             {
                 DalvaTro.Model.GardavexEQPayload.EQIDParam eq_data = new DalvaTro.Model.GardavexEQPayload.EQIDParam();
 
-                float freq = float.Parse(freqTextList[i].Text.ToString());
-                float gain = float.Parse(gainTextList[i].Text.ToString());
-                float ft = float.Parse(qTextList[i].Text.ToString());
+                float freq = float.Parse(freqTextList[i].Text);
+                float gain = float.Parse(gainTextList[i].Text);
+                float q = float.Parse(qTextList[i].Text);
 
-                if (i < newBandCount)
+                if (i < bandCount)
                 {
                     // Every band, used or unused, gets band type 2.
                     eq_data.setBandType(2);  // use parameter as bandtype
                     eq_data.setFrequency(freq);
                     eq_data.setGainValue(gain);
-                    eq_data.setQValue(ft);
+                    eq_data.setQValue(q);
                 }
                 else
                 {
@@ -1053,7 +1053,7 @@ namespace DalvaTro.View
             int eqIndex = getEqIndexByCategoryId(catId);
             if (eqIndex == -1)
                 eqIndex = mEqIndexSettingsDic.Count + 1;
-            int bandCount = int.Parse(cbBandCount.Text.ToString());
+            int bandCount = int.Parse(cbBandCount.Text);
 
             // generate band params
             DalvaTro.Model.GardavexEQPayload tmpEqPayload = new DalvaTro.Model.GardavexEQPayload();
@@ -1244,7 +1244,7 @@ namespace DalvaTro.View
         {
             // Combo position 0 holds "1", so the position plus one equals the chosen count. This
             // matches the items added in setUiGroup.
-            int newBandCount = int.Parse(cbBandCount.SelectedIndex.ToString()) + 1;
+            int newBandCount = cbBandCount.SelectedIndex + 1;
 
             for (int j = 0; j < 10; j++)
             {
@@ -1272,7 +1272,7 @@ namespace DalvaTro.View
             // range of -12 to 12, so 15 becomes "12" and 3.456 becomes "3.46". The box text
             // changes while the bound Gain property is only updated when the binding writes it
             // back.
-            if (Double.TryParse(((TextBox)sender).Text.ToString(), out newGain))
+            if (Double.TryParse(((TextBox)sender).Text, out newGain))
             {
                 if (newGain < -12)
                 {
