@@ -229,9 +229,9 @@ namespace DalvaTro.View
         public void DeviceTypeUpdateUI(Page_Connection.MsgInfo info)
         {
             // Any type other than HEADSET counts as earbuds, including values outside the enum.
-            GardavexDeviceType at = (GardavexDeviceType)((int)info.extra1);
+            GardavexDeviceType deviceType = (GardavexDeviceType)((int)info.extra1);
 
-            if(at == GardavexDeviceType.HEADSET)
+            if(deviceType == GardavexDeviceType.HEADSET)
             {
                 IsEarbudsDevice = false;
             }
@@ -240,7 +240,7 @@ namespace DalvaTro.View
                 IsEarbudsDevice = true;
             }
 
-            DeviceType = at.ToString();
+            DeviceType = deviceType.ToString();
         }
 
         public void TwsStatusUpdateUI(Page_Connection.MsgInfo info)
@@ -320,7 +320,7 @@ namespace DalvaTro.View
         {
             // Only notification 301 carries an MMI state, with the value in extra2. All other
             // notifications are ignored.
-            if (info.extra1 == 301d)
+            if (info.extra1 == (int)GardavexNotifyModuleId.NOTIFY_MMI_STATE)
             {
                 int mmiVal = (int)info.extra2;
 
@@ -391,7 +391,7 @@ namespace DalvaTro.View
             IsCallActive = false;
             // The second argument is the action code: 0 accepts, 1 rejects and 2 ends.
             // HandlePhoneStatusUpdateUI reads the reply the same way, as ACCEPT, REJECT and END.
-            LibControl.HandlePhoneEx(this.handle, 0);
+            LibControl.HandlePhoneEx(this.handle, (int)HandlePhoneType.ACCEPT);
         }
 
         private void btnRejectCall_Click(object sender, RoutedEventArgs e)
@@ -402,7 +402,7 @@ namespace DalvaTro.View
 
             IsIncomingCall = false;
             IsCallActive = false;
-            LibControl.HandlePhoneEx(this.handle, 1);
+            LibControl.HandlePhoneEx(this.handle, (int)HandlePhoneType.REJECT);
         }
 
         private void btnEndCall_Click(object sender, RoutedEventArgs e)
@@ -412,7 +412,7 @@ namespace DalvaTro.View
             setUiBtnEnableStatus(false);
             IsIncomingCall = false;
             IsCallActive = false;
-            LibControl.HandlePhoneEx(this.handle, 2);
+            LibControl.HandlePhoneEx(this.handle, (int)HandlePhoneType.END);
         }
         /// <summary>
         /// Only btnInitialize is set here. The call buttons follow IsIncomingCall and IsCallActive

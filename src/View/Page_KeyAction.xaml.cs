@@ -74,8 +74,8 @@ namespace DalvaTro.View
                         // The device map key is the VID and PID as four-digit uppercase hex,
                         // concatenated. For example, VID 0x0E8D and PID 0x0001 give "0E8D0001".
                         // The indexer throws if no entry exists for that key.
-                        string port = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-                        local_handle = root.device_map[port].handle;
+                        string deviceKey = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+                        local_handle = root.device_map[deviceKey].handle;
                         handle = local_handle;
                         // In LE multi-connection mode, requests go to the selected connected
                         // device's handle if one is chosen; otherwise they fall back to the local
@@ -103,8 +103,8 @@ namespace DalvaTro.View
         {
             // Recomputes the handle the same way as the CONNECTED case, so a device selection
             // changed while away from the page is picked up on entry.
-            string port = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
-            local_handle = root.device_map[port].handle;
+            string deviceKey = root.init_param.vid.ToString("X4") + root.init_param.pid.ToString("X4");
+            local_handle = root.device_map[deviceKey].handle;
             handle = local_handle;
             if (LibControl.GetConnectiontMode(handle) == (int)LibControl.ConnectionMode.CONNMODE_LE_MULTICONN_REMOTE_BASED)
             {
@@ -275,7 +275,7 @@ namespace DalvaTro.View
         {
             // After this notification the agent side may have changed. The agent channel is
             // queried again so that _isAgentRight is current before the next SET chooses a side.
-            if (info.extra1 == 401)
+            if (info.extra1 == (int)GardavexNotifyModuleId.NOTIFY_RHO)
             {
                 MessageAreaManager.Inst.SendMessage(1, "RHO notification: Please check audio channel before setting.");
                 LibControl.GetAgentChannelEx(handle);
@@ -745,8 +745,8 @@ namespace DalvaTro.View
                 btnInitialize.IsEnabled = enable;
                 if (enable)
                 {
-                    btnSetLeftKetAction.IsEnabled = IsKeyActionInitialized ? true : false;
-                    btnSetRightKetAction.IsEnabled = IsKeyActionInitialized ? true : false;
+                    btnSetLeftKetAction.IsEnabled = IsKeyActionInitialized;
+                    btnSetRightKetAction.IsEnabled = IsKeyActionInitialized;
                 }
                 else
                 {

@@ -892,7 +892,7 @@ namespace DalvaTro.View
         /// </summary>
         public void NotifyFromDeviceUpdateUI(Page_Connection.MsgInfo info)
         {
-            if (info.extra1 != 206d)
+            if (info.extra1 != (int)GardavexNotifyModuleId.NOTIFY_SIDETONE_LEVEL)
             {
                 return;
             }
@@ -1571,7 +1571,7 @@ namespace DalvaTro.View
 
             PassThruGainString = "Realtime Pass Through Gain: " + Math.Round(decimal.Parse(sliderPassThruGain.Value.ToString("#0.00"))).ToString();
             LibControl.AncSettings setting = getCurrentAncSetting();
-            setting.anc_mode = (int)4;
+            setting.anc_mode = 4;
             _ancMode = 4;
             LibControl.SetAncSettingsEx(handle, setting, 0);
         }
@@ -1672,7 +1672,7 @@ namespace DalvaTro.View
                         MessageAreaManager.Inst.SendMessage(1, "The window to choose ANC mode is closed.");
                         return;
                     }
-                    _ancMode = (int)value;
+                    _ancMode = value;
                 }
                 #endregion
             }
