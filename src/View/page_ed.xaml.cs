@@ -160,8 +160,8 @@ namespace DalvaTro.View
         }
 
         /// <summary>
-        /// Called when this page is shown; picks the dongle handle, or the selected earbud's handle
-        /// in left/right earbud mode.
+        /// Called when this page is shown; picks the dongle handle, or the selected device's handle
+        /// in LE multi-connection mode.
         /// </summary>
         public void registerUiResultCallback()
         {
